@@ -1,0 +1,3 @@
+namespace Garletor.Tools.GlossaryConverter.TMO22.Interop
+{
+}
