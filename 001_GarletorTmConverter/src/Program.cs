@@ -62,8 +62,6 @@ namespace GarletorTmConverter
                         Log._debug = true;
                         args[0] = args[0].Substring(7);
                     }
-                    else
-                        Log._debug = false;
 
                     // Conversion modes take the log path from args[3]; with fewer than four
                     // arguments this throws and ends with -4.
@@ -122,14 +120,10 @@ namespace GarletorTmConverter
                 switch (args[0])
                 {
                     case "ToSdltm":
-                        // The handlers' own error codes (-5, -6) are discarded; a wrong argument
-                        // count still exits with 0.
-                        HandleToSdltm(args);
-                        break;
+                        return HandleToSdltm(args);
 
                     case "FromSdltm":
-                        HandleFromSdltm(args);
-                        break;
+                        return HandleFromSdltm(args);
                 }
 
                 return 0;
