@@ -66,7 +66,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             ApplicationSettings.Instance.RestoreWindowSize("Settings", this);
 
             // Reopens on the tab last shown; the index is saved on closing.
-            tabsMain.SelectedIndex = ApplicationSettings.Instance.SettingsTab;
+            tabsMain.SelectedIndex = int.TryParse(ApplicationSettings.Instance.SettingsPage, out int tab) ? tab : 0;
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
         private void SettingsWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ApplicationSettings.Instance.SaveWindow("Settings", this);
-            ApplicationSettings.Instance.SettingsTab = tabsMain.SelectedIndex;
+            ApplicationSettings.Instance.SettingsPage = tabsMain.SelectedIndex.ToString();
         }
 
         /// <summary>

@@ -342,7 +342,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                         _workbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
                         break;
                     case ".xlsx":
-                        if(ApplicationSettings.Instance.LargeExcelMode)
+                        if(ApplicationSettings.Instance.PlainExcelMode)
                         {
                             _workbook = new NPOI.XSSF.Streaming.SXSSFWorkbook();
                         }
@@ -411,7 +411,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         public virtual void AutoAdjustColumnWidth()
         {
             // won't do this for large spreadsheets
-            if (ApplicationSettings.Instance.LargeExcelMode)
+            if (ApplicationSettings.Instance.PlainExcelMode)
             {
                 return;
             }

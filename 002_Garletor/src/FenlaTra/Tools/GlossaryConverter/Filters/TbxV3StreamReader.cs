@@ -531,7 +531,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
     }
     private string VerifyId(string id)
     {
-      if (ApplicationSettings.Instance.Tbx3Mode == ApplicationSettings.Tbx3ReaderMode.Strict)
+      if (ApplicationSettings.Instance.Tbx3Mode == tTbx3Mode.Strict)
       {
         // The number marker is only removed in Strict mode. Other modes keep the id exactly as
         // written.

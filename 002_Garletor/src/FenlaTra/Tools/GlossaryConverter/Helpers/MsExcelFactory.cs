@@ -53,7 +53,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
             _msExcel2007Installed = false;
             //Test to see if MS Excel is installed and what version we have.
             //It will either fail to launch, version 2003, or 2007
-            if (!ApplicationSettings.Instance.EnforceLibreOffice)
+            if (!ApplicationSettings.Instance.UseLibreOffice)
             {
                 try
                 {

@@ -108,7 +108,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Languages
 				span = span.Slice(utf8Bom.Length);
 			}
 
-			reader = new Utf8JsonReader(span, isFinalBlock: true, options);
+			reader = new Utf8JsonReader(span, options);
 		}
 
 		public void ReadProperty(ref Utf8JsonReader reader, LanguageInfo info)

@@ -69,7 +69,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 						_workbook = new HSSFWorkbook();
 						break;
 					case ".xlsx":
-						if(ApplicationSettings.Instance.LargeExcelMode)
+						if(ApplicationSettings.Instance.PlainExcelMode)
 						{
 							// The streaming workbook keeps only a window of rows in memory, which
 							// is why column measuring is skipped in large mode.
@@ -153,7 +153,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 				GroupColumns();
 			}
 
-			if (ApplicationSettings.Instance.LargeExcelMode || ApplicationSettings.Instance.PlainExcelMode)
+			if (ApplicationSettings.Instance.PlainExcelMode)
 			{
 				return;
 			}
