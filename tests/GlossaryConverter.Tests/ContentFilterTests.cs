@@ -63,6 +63,7 @@ public class ContentFilterTests
     [InlineData("English.Term = house AND", "FilterErrLeftHand", 21)]
     [InlineData("English.Term = house home = x", "FilterErrBinaryBoolean", 21)]
     [InlineData("Subject = law AND Colour = red", "ErrFilterFields", 18)]
+    [InlineData("Subject=", "FilterErrEndsWithOperator", 7)]
     public void ReportsMalformedFilter(string filter, string message, int position)
     {
         var ex = Assert.Throws<VerifyException>(() => Prepare(filter));

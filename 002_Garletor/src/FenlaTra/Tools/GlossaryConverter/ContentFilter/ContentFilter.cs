@@ -125,14 +125,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.ContentFilter
                                     VerifyUnaryBoolean();
                                     initialState = tState.unaryBoolean;
                                 }
-                                catch (Exception ex2)
+                                catch (VerifyException ex2)
                                 {
                                     // Both errors come from running into the end of the string, so
                                     // the atom's error is rethrown because it describes the
                                     // failure better. Any other unary error, such as an unknown
                                     // word, is rethrown as is.
-                                    if (ex2.Message == ResourceLibrary.GetString("FilterErrNoRightHand") ||
-                                      ex2.Message == ResourceLibrary.GetString("FilterErrLeftHand")) throw ex;
+                                    if (ex2.BaseMessage == ResourceLibrary.GetString("FilterErrNoRightHand") ||
+                                      ex2.BaseMessage == ResourceLibrary.GetString("FilterErrLeftHand")) throw ex;
                                     throw;
                                 }                                
                             }

@@ -60,8 +60,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
         public override IFilter Instance
         {
-            // Instance returns a text-based Excel filter, not another CSV filter.
-            get { return new ExcelTxtFilter(); }
+            get { return new ExcelCsvFilter(); }
         }
     }
 
@@ -75,7 +74,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
         public override IFilter Instance
         {
-            get { return GetExcelFilter(); }
+            get { return (IFilter)Activator.CreateInstance(GetType()); }
         }
 
         /// <summary>
