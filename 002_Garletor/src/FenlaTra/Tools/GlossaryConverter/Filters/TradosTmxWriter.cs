@@ -9,11 +9,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
     {
         public TradosTmxWriter() : base()
         {
-            // Only the parameterless constructor turns on _tradosMode; the source-target
-            // constructor leaves it as the base sets it.
             _tradosMode = true;
         }
-        public TradosTmxWriter(string source, string target) : base(source, target) { }
+        public TradosTmxWriter(string source, string target) : base(source, target) { _tradosMode = true; }
         protected override string CreateProp(FieldDefinition def, string val)
         {
             // The prop type packs the field name and its TM type, giving "x-Name:Type".

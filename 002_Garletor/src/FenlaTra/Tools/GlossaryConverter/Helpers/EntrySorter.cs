@@ -21,10 +21,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
                 return;
             }
             FieldDefinition found = fields.Find(f => f.Name == newTop.Name && f.FieldType == newTop.FieldType);
-            // Insert before removing: removing first could shift oldTop's index, or remove oldTop
-            // itself.
-            fields.Insert(fields.IndexOf(oldTop), newTop);
+            // Remove before inserting: newTop is usually the very object found, so removing after
+            // the insert would take out the inserted copy again.
             fields.Remove(found);
+            fields.Insert(fields.IndexOf(oldTop), newTop);
         }
 
         /// <summary>

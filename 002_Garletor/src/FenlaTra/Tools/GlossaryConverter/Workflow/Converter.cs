@@ -403,14 +403,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
             // If merging, prepare the duplicate handler
             if (ApplicationSettings.Instance.MergeFiles)
             {
-                // First() throws when no field has the configured name, so the null fallback below
-                // is reached only if First returns null. GetMergeField has already made sure a
-                // matching field or language code exists.
+                // A merge setting that names a language code finds no field of that name and is
+                // looked up in the FieldMap. GetMergeField has already made sure a matching field
+                // or language code exists.
                 FieldDefinition mergeField = fieldReader.Fields
                     .Where(f => f.FieldType == FieldDefinition.tFieldType.EntryField ||
                                 f.FieldType == FieldDefinition.tFieldType.Language)
                     .ToList()
-                    .First(f => f.Name == ApplicationSettings.Instance.MergeField);
+                    .FirstOrDefault(f => f.Name == ApplicationSettings.Instance.MergeField);
 
                 if (mergeField == null)
                 {

@@ -162,7 +162,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
       }
 
       // get possible output format
-      inputFilter = _extensionFilterMap[ext];
+      inputFilter = _extensionFilterMap.ContainsKey(ext) ? _extensionFilterMap[ext] : ApplicationSettings.Instance.AllFilters.First(f => f.ReadTypes.Any(t => "." + t.Extension.ToLower() == ext));
       var filterName = inputFilter.Name;
       var lptMaps = ApplicationSettings.Instance.FormatMaps;
       if (lptMaps.Any(m => m.Source == filterName))
