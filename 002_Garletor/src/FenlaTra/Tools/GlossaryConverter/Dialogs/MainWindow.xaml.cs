@@ -382,8 +382,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             if (validFiles.Count == 0)
             {
                 // No conversion starts when none of the given files has an allowed extension. The
-                // message lists the accepted types instead.
+                // message lists the accepted types instead; on the command line it is logged and
+                // the program ends, as it does after a conversion.
                 Reports.Info(ResourceLibrary.GetString("ErrInvalidFileType") + "\n" + this._validFileTypes);
+                if (CommandLineMode) { System.Windows.Application.Current.Shutdown(); }
                 return;
             }
             this.ProcessFilesInBackground(validFiles);

@@ -4,7 +4,7 @@ using System.IO.Compression;
 using System.Xml;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Core;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Interfaces;
-using Log = Garletor.FenlaTra.Tools.GlossaryConverter.Reports;
+using Log = Garletor.FenlaTra.Tools.GlossaryConverter.Helpers.Reports;
 
 namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 {
@@ -15,8 +15,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
     {
         public DocxFilter()
         {
-            _Reader = new DocxReader();
-            _Writer = new ExcelTextWriter();
+            _Reader = new Lazy<IEntryReader>(() => new DocxReader());
+            _Writer = new Lazy<IEntryWriter>(() => new ExcelTextWriter());
             Name = "Word XML Document (Read Only)";
             WriteType = new FileType("txt", "Word document (Read only, output is txt)");
             _ReadTypes.Add(new FileType("xml", "XML (Word XML document)"));

@@ -427,7 +427,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             for (int i = 0; i <= columns; i++)
             {
                 _worksheet.AutoSizeColumn(i);
-                int currentWidth = _worksheet.GetColumnWidth(i);
+                int currentWidth = (int)_worksheet.GetColumnWidth(i);
                 currentWidth = (int)(currentWidth * 1.1); // auto size isn't quite enough for some reason
                 
                 if (currentWidth > maxWidthAll)
@@ -514,7 +514,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             try
             {
-                DateTime dateCell = cell.DateCellValue;
+                DateTime dateCell = cell.DateCellValue.GetValueOrDefault();
 
                 // a strange number returned (LibO problem?) which we don't want
                 if (dateCell.Year < 1980 || dateCell > DateTime.Now)

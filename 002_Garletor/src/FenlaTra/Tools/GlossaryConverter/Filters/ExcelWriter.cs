@@ -31,6 +31,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 		protected int _totalColumns;
 		private string[] _tmpRow;
 		protected MultiColumnHandler _multiColumnHandler;
+		protected char _delimiter;
+		protected ExcelNPOIHandler _excelHandler;
 
 		/// <summary>
 		/// Header prefixes that mark each column's kind: entry, index, language, term, subfield.
@@ -215,7 +217,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			// A bilingual run without a header still walks through every column, so the column
 			// numbers stay the same, but it writes no cells and never commits the header row.
 			if (ApplicationSettings.Instance.ForceBilingual == false || ApplicationSettings.Instance.ForceBilingualHeader == true)
-				_core.StartRow(_totalColumns);
+				StartRow(_totalColumns);
 
 			_tmpRow = new string[_totalColumns];
 
@@ -508,7 +510,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 		{
 			// A fresh buffer, so no values from the previous row are left behind.
 			_tmpRow = new string[_totalColumns];
-			_core.StartRow(_totalColumns);
+			StartRow(_totalColumns);
 
 			Dictionary<string, string> foundValues = CombineFields(entry.Fields, _entryFields);
 			foreach (string key in foundValues.Keys)
@@ -667,6 +669,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 		/// <summary>
 		/// The row argument is not used: cells go into the current row buffer at index column - 1.
 		/// </summary>
+		protected virtual void StartRow(int columns) => _core.StartRow(columns);
+
 		protected virtual void AddCell(int row, int column, string text)
 		{
 			_tmpRow[column - 1] = text;

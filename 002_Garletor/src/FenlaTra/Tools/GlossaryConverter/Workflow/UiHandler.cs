@@ -121,6 +121,23 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
           }
           break;
 
+        case "SyncLanguageDialog":
+          SyncLanguageWindow sync = new SyncLanguageWindow((List<FieldDefinition>)item.Stuff[0], (string)item.Stuff[1] ?? "");
+          if (MainWindow.Instance.IsLoaded)
+            sync.Owner = MainWindow.Instance;
+          sync.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+          // The caller takes the index of the chosen column; null, on cancel or with nothing
+          // chosen, ends the conversion.
+          if (sync.ShowDialog().GetValueOrDefault() && sync.SelectedField >= 0)
+          {
+            item.Result = sync.SelectedField;
+          }
+          else
+          {
+            item.Result = null;
+          }
+          break;
+
         case "ChooseLanguageWindow":
           ChooseLanguagesWindow choose = new ChooseLanguagesWindow((List<FieldDefinition>)item.Stuff[0]);
           // When defaults verify, the window is never shown and its pair is returned straight

@@ -265,7 +265,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 		{
 			try
 			{
-				DateTime dateTime = cell.DateCellValue;
+				DateTime dateTime = cell.DateCellValue.GetValueOrDefault();
                 // Serial numbers that give a date before 1980 or in the future are treated as
                 // plain numbers, not dates.
                 if (dateTime.Year < 1980 || dateTime > DateTime.Now)

@@ -225,7 +225,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 			{
 				hiddencell.SetCellValue(_colTexts[key]);
 				_worksheet.AutoSizeColumn(hiddenindex);
-				int width = _worksheet.GetColumnWidth(hiddenindex);
+				int width = (int)_worksheet.GetColumnWidth(hiddenindex);
 				// Widths grow by 10% and are capped at 15000 units, about 58 characters, so 2000
 				// becomes 2200.
 				width = (int)(width * 1.1); // Fudge factor for bold characters
