@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Core;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Filters;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Interfaces;
+using Xunit;
+using T = Garletor.FenlaTra.Tools.GlossaryConverter.Core.FieldDefinition.tFieldType;
+
+// The formats' writers and readers, driven as Converter and FieldReader drive them (those two
+// reach MainWindow). Left out, as their own paths reach WPF types under Mono: the writers of TBX
+// V2/V3 (ResourceLibrary, whose type initializer names MainWindow), ExcelWriter/ExcelReader
+// (ExcelFactory logs through Reports, whose static fields are WPF types), Passolo (its writer
+// names Reports) and MultiBilingualWriter (MainWindow), so bilingual-only formats are written with
+// the pair writer it would build.
+public class RoundTripTests
+{
+    static Type Program(string name) => typeof(FilterBase).Assembly.GetType(typeof(FilterBase).Namespace + "." + name);
+
+    static GlossaryEntry Entry(string en, string de, string subject, string note)
+    {
+        var entry = new GlossaryEntry { Fields = { new GlossaryField("Subject", subject) } };
+        entry.Languages.Add(new GlossaryLanguage("EN-GB", "English") { Terms = { new GlossaryTerm(en) } });
+        entry.Languages.Add(new GlossaryLanguage("DE-DE", "German") { Terms = { new GlossaryTerm(de) { Fields = { new GlossaryField("Note", note) } } } });
+        return entry;
+    }
+
+    // FieldReader.Read (Initialise, GetFields, InitPicklists), then ConvertOneFile (SafeRead until
+    // null, Finalise), with the filter's Instance as FileHandler hands it on.
+    static string Read(IFilter filter, string path)
+    {
+        IFilter input = filter.Instance;
+        IEntryReader reader = input.Reader;
+        reader.Initialise(path);
+        PicklistEditor.InitPicklists(reader.GetFields(input));
+        var entries = new List<string>();
+        for (GlossaryEntry e; (e = reader.SafeRead()) != null;)
+            entries.Add(string.Join(";", e.Fields.Select(f => f.Name + "=" + f.Value)) + string.Concat(e.Languages.Select(l =>
+                " " + l.Code + ":" + string.Join(",", l.Terms.Select(t => t.Text + string.Concat(t.Fields.Select(f => "[" + f.Name + "=" + f.Value + "]")))))));
+        reader.Finalise();
+        return string.Join(" | ", entries);
+    }
+
+    [Theory]
+    [InlineData("TmxFilter", null, "tuid=1;Subject=law en-GB:house de-DE:Haus[Note=n] | tuid=2;Subject=tax en-GB:car de-DE:Auto[Note=m]")]
+    [InlineData("TmxFilter", "TradosTmxWriter", "tuid=1;Subject=law;Note=n en-GB:house de-DE:Haus | tuid=2;Subject=tax;Note=m en-GB:car de-DE:Auto")]
+    [InlineData("UtxFilter", "UtxWriter", "Subject=law en-GB:house[pos=] de-DE:Haus[Note=n] | Subject=tax en-GB:car[pos=] de-DE:Auto[Note=m]")]
+    [InlineData("EtsFilter", "EtsWriter", "user-comments=Subject:law, Note:n eng:house ger:Haus | user-comments=Subject:tax, Note:m eng:car ger:Auto")]
+    [InlineData("GCTermbaseFilter", null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
+    [InlineData("XdtFilter", null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
+    public void WrittenGlossaryReadsBack(string filterName, string pairWriter, string expected)
+    {
+        var fields = new List<FieldDefinition>
+        {
+            new FieldDefinition("English", T.Language) { LanguageCode = "EN-GB", LanguageName = "English (United Kingdom)" },
+            new FieldDefinition("German", T.Language) { LanguageCode = "DE-DE", LanguageName = "German (Germany)" },
+            new FieldDefinition("Subject", T.EntryField),
+            new FieldDefinition("Note", T.TermField),
+        };
+        fields.ForEach(ProgramSettings.Fresh().FieldDefinitions.Add);
+        var filter = (IFilter)Activator.CreateInstance(Program(filterName));
+        string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary." + filter.WriteType.Extension);
+        IEntryWriter writer = pairWriter == null ? filter.Writer : (IEntryWriter)Activator.CreateInstance(Program(pairWriter), "English", "German");
+        writer.Initialise(path, fields.ConvertAll(f => new FieldDefinition(f)), new Dictionary<string, string>());
+        writer.Write(Entry("house", "Haus", "law", "n"));
+        writer.Write(Entry("car", "Auto", "tax", "m"));
+        writer.Finalise();
+
+        Assert.Equal(expected, Read(filter, path));
+        Directory.Delete(folder, true);
+    }
+
+    [Theory]
+    [InlineData("TbxFilter", "tbx", "Subject=law en-GB:house de-DE:Haus[Note=n]",
+        "<martif type='TBX'><text><body><termEntry><descrip type='Subject'>law</descrip><langSet xml:lang='en-GB'><tig><term>house</term></tig></langSet>"
+        + "<langSet xml:lang='de-DE'><tig><term>Haus</term><termNote type='Note'>n</termNote></tig></langSet></termEntry></body></text></martif>")]
+    [InlineData("TbxV3Filter", "tbx", "subjectField=law;entry number=c1 en-GB:house de-DE:Haus[note=n]",
+        "<tbx type='TBX-Core' xmlns='urn:iso:std:iso:30042:ed-2'><text><body><conceptEntry id='c1'><descrip type='subjectField'>law</descrip>"
+        + "<langSec xml:lang='en-GB'><termSec><term>house</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Haus</term><note>n</note></termSec></langSec></conceptEntry></body></text></tbx>")]
+    [InlineData("DocxFilter", "xml", " en:house de:Haus[Notes=[n]]",
+        "<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:tbl><w:tr><w:tc><w:p><w:r><w:t>English</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>German</w:t></w:r></w:p></w:tc></w:tr>"
+        + "<w:tr><w:tc><w:p><w:r><w:t>house</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>Haus</w:t></w:r></w:p><w:p><w:r><w:t>[n]</w:t></w:r></w:p></w:tc></w:tr></w:tbl></w:body></w:document>")]
+    public void ReaderReadsAFileMadeForTheTest(string filterName, string extension, string expected, string content)
+    {
+        ProgramSettings.Fresh();
+        string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary." + extension);
+        File.WriteAllText(path, content);
+        Assert.Equal(expected, Read((IFilter)Activator.CreateInstance(Program(filterName)), path));
+        Directory.Delete(folder, true);
+    }
+
+    // The spreadsheet cores ExcelFactory picks for each extension, driven in ExcelWriter's and
+    // ExcelReader's order; xls and xlsx (written into a copy of template\) read with ExcelDataReader.
+    [Theory]
+    [InlineData("xlsx")]
+    [InlineData("xls")]
+    [InlineData("csv")]
+    [InlineData("txt")]
+    public void SpreadsheetCoreReadsBackWhatItsWriterWrote(string extension)
+    {
+        ProgramSettings.Fresh();
+        string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary." + extension);
+        IExcelWriteCore writer = extension == "xlsx" ? new ExcelWriteCoreGc() : extension == "xls" ? new ExcelWriteCoreGcXls() : (IExcelWriteCore)new ExcelWriteCoreText(extension == "csv" ? ',' : '\t');
+        var rows = new[] { new[] { "English", "German", "Subject" }, new[] { "house", "Haus", "law, \"order\"" } };
+        writer.TermColumns = new List<int> { 1, 2 };
+        writer.TotalColumns = 3;
+        writer.Open(path);
+        writer.CreateSpreadSheet();
+        for (int row = 1; row <= rows.Length; row++)
+        {
+            writer.StartRow(3);
+            for (int column = 1; column <= 3; column++)
+            {
+                writer.AddCell(row, column, rows[row - 1][column - 1]);
+                writer.FormatCell(row, column);
+            }
+            writer.CommitRow();
+            if (row == 1) writer.FormatHeader();
+        }
+        writer.AutoAdjustColumnWidth();
+        writer.Close();
+
+        IExcelReadCore reader = extension.StartsWith("xls") ? new ExcelReadCoreDataReader() : (IExcelReadCore)new ExcelReadCoreText();
+        reader.Open(path);
+        Assert.Equal(1, reader.GetSheetCount());
+        Assert.Equal(rows[0], reader.GetSheetHeaders(1));
+        Assert.Equal(rows, new[] { reader.GetRow().ToArray(), reader.GetRow().ToArray() });
+        reader.Close();
+        Directory.Delete(folder, true);
+    }
+}
