@@ -25,7 +25,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs {
 			string targetValue = parameter.ToString();
 			if (useValue)
 				return Enum.Parse(targetType, targetValue);
-			return null;
+			return Binding.DoNothing; // an unchecked button leaves the value to the checked one
 		}
 	}
 }
