@@ -44,9 +44,9 @@ public class RoundTripTests
     }
 
     [Theory]
-    [InlineData("TmxFilter", null, "tuid=1;Subject=law en-GB:house de-DE:Haus[Note=n] | tuid=2;Subject=tax en-GB:car de-DE:Auto[Note=m]")]
-    [InlineData("TmxFilter", "TradosTmxWriter", "tuid=1;Subject=law;Note=n en-GB:house de-DE:Haus | tuid=2;Subject=tax;Note=m en-GB:car de-DE:Auto")]
-    [InlineData("UtxFilter", "UtxWriter", "Subject=law en-GB:house[pos=] de-DE:Haus[Note=n] | Subject=tax en-GB:car[pos=] de-DE:Auto[Note=m]")]
+    [InlineData("TmxFilter", null, "tuid=1;Subject=law EN-GB:house DE-DE:Haus[Note=n] | tuid=2;Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
+    [InlineData("TmxFilter", "TradosTmxWriter", "tuid=1;Subject=law;Note=n EN-GB:house DE-DE:Haus | tuid=2;Subject=tax;Note=m EN-GB:car DE-DE:Auto")]
+    [InlineData("UtxFilter", "UtxWriter", "Subject=law EN-GB:house[pos=] DE-DE:Haus[Note=n] | Subject=tax EN-GB:car[pos=] DE-DE:Auto[Note=m]")]
     [InlineData("EtsFilter", "EtsWriter", "user-comments=Subject:law, Note:n eng:house ger:Haus | user-comments=Subject:tax, Note:m eng:car ger:Auto")]
     [InlineData("GCTermbaseFilter", null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
     [InlineData("XdtFilter", null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]

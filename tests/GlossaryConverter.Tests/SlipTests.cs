@@ -56,4 +56,56 @@ public class SlipTests
         Assert.Contains("<tu tuid=\"t7\">\n        <prop type=\"x-tuid:SingleString\">t7</prop>", Write(new TradosTmxWriter("English", "German")));
         Assert.DoesNotContain("<prop type=\"tuid\">t7", Write(new TmxWriter("English", "German")));
     }
+
+    static IFilter Tbx(string path, string langSets)
+    {
+        File.WriteAllText(path, "<martif><text><body><termEntry>" + langSets + "</termEntry></body></text></martif>");
+        IFilter filter = new TbxFilter();
+        filter.Reader.Initialise(path);
+        return filter;
+    }
+
+    // FieldResolver: TBX names a language by its code, the settings by its language name; German,
+    // saved ignored, is found by its code and dropped, and a code no table knows names itself.
+    [Fact]
+    public void TbxLanguageTakesTheChoiceSavedForItsCode()
+    {
+        ProgramSettings.Fresh().FieldDefinitions.Add(new FieldDefinition("German", T.Language) { LanguageCode = "de-DE", Ignore = true });
+        string path = Path.GetTempFileName();
+        IFilter filter = Tbx(path, "<langSet xml:lang='en'><tig><term>house</term></tig></langSet><langSet xml:lang='de-DE'><tig><term>Haus</term></tig></langSet><langSet xml:lang='x-kl'><tig><term>juH</term></tig></langSet>");
+        Assert.Equal(new[] { "English", "x-kl" }, filter.Reader.GetFields(filter).Select(f => f.Name));
+        Assert.Equal(new[] { "English", "x-kl" }, filter.Reader.SafeRead().Languages.Select(l => l.Name));
+        filter.Reader.Finalise();
+        File.Delete(path);
+    }
+
+    // Merged inputs are all opened before any is read; two of one name that both need the cleaner
+    // each read their own repaired copy.
+    [Fact]
+    public void MergedInputsOfOneNameReadTheirOwnRepairedCopy()
+    {
+        ProgramSettings.Fresh();
+        string[] folders = { ProgramSettings.TempFolder(), ProgramSettings.TempFolder() };
+        IFilter[] filters = folders.Select(f => Tbx(Path.Combine(f, "terms.tbx"), "<langSet xml:lang='en'><tig><term>" + f + "&#x1;</term></tig></langSet>")).ToArray();
+        for (int i = 0; i < 2; i++)
+        {
+            filters[i].Reader.GetFields(filters[i]);
+            Assert.Equal(folders[i], filters[i].Reader.SafeRead().Languages[0].Terms[0].Text);
+            filters[i].Reader.Finalise();
+            Directory.Delete(folders[i], true);
+        }
+    }
+
+    // ExcelWriter joins a language's terms into one cell (GlossaryTerm.Merge): a term field keeps
+    // its slots up to its last value, and one that no term has stays empty.
+    [Fact]
+    public void OneLineCellKeepsSlotsUpToTheLastValue()
+    {
+        ProgramSettings.Fresh();
+        var cell = new GlossaryTerm(new List<FieldDefinition> { new FieldDefinition("Note", T.TermField), new FieldDefinition("Usage", T.TermField) });
+        var terms = new[] { new GlossaryTerm("car"), new GlossaryTerm("auto") { Fields = { new GlossaryField("Note", "n") } }, new GlossaryTerm("wagon") };
+        for (int i = 0; i < terms.Length; i++)
+            cell.Merge(terms[i], i == 0);
+        Assert.Equal(new[] { "car|auto|wagon", "|n", "" }, new[] { cell.Text, cell.Fields[0].Value, cell.Fields[1].Value });
+    }
 }

@@ -11,12 +11,12 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 {
     /// <summary>
     /// Reconciles the fields a reader found in its file with the saved field definitions: a
-    /// field saved under the same name (any case) takes the saved Ignore choice and, where the
-    /// file does not tell them, its level, content and language. Names stay as in the file, since
-    /// readers find their fields by them. Fields the settings do not know stay undefined unless
-    /// the file defines them (IgnoreUnknownFields drops those). A language without code takes the
-    /// code of the language its name names, and a language without language name the English
-    /// name of its code.
+    /// field saved under the same name (any case), a language else one saved with its code, takes
+    /// the saved Ignore choice and, where the file does not tell them, its level, content and
+    /// language. Names stay as in the file, since readers find their fields by them. Fields the
+    /// settings do not know stay undefined unless the file defines them (IgnoreUnknownFields drops
+    /// those). A language without code takes the code of the language its name names, and a
+    /// language without language name the English name of its code (its own name when unknown).
     /// </summary>
     public class FieldResolver
     {
@@ -52,7 +52,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             foreach (FieldDefinition field in fields)
             {
                 FieldDefinition known = saved.FirstOrDefault(s => string.Equals(s.Name, field.Name, StringComparison.OrdinalIgnoreCase)
-                    && (s.FieldType == field.FieldType || !field.IsDefined));
+                    && (s.FieldType == field.FieldType || !field.IsDefined))
+                    // A language the file names by its code (TBX, TMX) is saved under its language name.
+                    ?? (field.FieldType != FieldDefinition.tFieldType.Language ? null : saved.FirstOrDefault(s => s.FieldType == field.FieldType
+                    && string.Equals(s.LanguageCode, string.IsNullOrEmpty(field.LanguageCode) ? field.Name : field.LanguageCode, StringComparison.OrdinalIgnoreCase)));
                 bool fileTells = field.IsDefined && (field.FieldType == FieldDefinition.tFieldType.Language ? filter.KnowsLanguages : filter.KnowsFields);
                 if (known != null)
                 {
@@ -88,9 +91,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     {
                         field.LanguageCode = info.LanguageCode;
                     }
-                    if (string.IsNullOrEmpty(field.LanguageName) && info != null)
+                    if (string.IsNullOrEmpty(field.LanguageName))
                     {
-                        field.LanguageName = info.EnglishName;
+                        field.LanguageName = info?.EnglishName ?? field.Name;
                     }
                 }
             }

@@ -42,7 +42,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
             {
                 return false;
             }
-            string target = IO.GetTmpPath(Path.GetFileNameWithoutExtension(path) + ".fixed" + Path.GetExtension(path));
+            // Unique, as inputs merged in one run (e.g. a\terms.tbx, b\terms.tbx) are all open at once.
+            string target = IO.GetTmpPath(Path.GetFileNameWithoutExtension(path) + "." + Guid.NewGuid().ToString("N") + ".fixed" + Path.GetExtension(path));
             bool changed = false;
             using (StreamReader reader = new StreamReader(path, SniffEncoding(path), true))
             {
