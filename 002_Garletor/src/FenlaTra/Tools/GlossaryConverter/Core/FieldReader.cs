@@ -93,7 +93,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Core
             {
                 // The languages merged into the first one of their code are not written.
                 var keys = new HashSet<string>();
-                Fields.RemoveAll(f => f.FieldType == FieldDefinition.tFieldType.Language && Merger.LanguageKey(f.LanguageCode) != null && !keys.Add(Merger.LanguageKey(f.LanguageCode)));
+                Fields.RemoveAll(f => f.FieldType == FieldDefinition.tFieldType.Language && Merger.LanguageKey(f.LanguageCode) is string key && !keys.Add(key));
             }
             _names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (FieldDefinition field in Fields)

@@ -666,11 +666,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			return combined;
 		}
 
+		protected virtual void StartRow(int columns) => _core.StartRow(columns);
+
 		/// <summary>
 		/// The row argument is not used: cells go into the current row buffer at index column - 1.
 		/// </summary>
-		protected virtual void StartRow(int columns) => _core.StartRow(columns);
-
 		protected virtual void AddCell(int row, int column, string text)
 		{
 			_tmpRow[column - 1] = text;
