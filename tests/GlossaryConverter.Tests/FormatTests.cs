@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Xml;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Core;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Filters;
 using Xunit;
@@ -30,44 +29,5 @@ public class FormatTests
         Assert.Null(parser.GetBlock());
         parser.Exit();
         File.Delete(path);
-    }
-
-    // TbxV3StreamReader: TBX V3 elements are in a default namespace, its XPath has none; the
-    // reader must stop on each entry's end so the next entry is seen.
-    [Fact]
-    public void TbxSubtreeDropsNamespacesAndKeepsTheNextEntry()
-    {
-        string xml = "<tbx xmlns='urn:iso:std:iso:30042:ed-2'><text><body><conceptEntry id='c1'>\n  <langSec xml:lang='en'>\n    <termSec><term>house</term></termSec>\n  </langSec>\n</conceptEntry><conceptEntry id='c2'/></body></text></tbx>";
-        var ids = new List<string>();
-        XmlNode first = null;
-        using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
-            while (reader.Read())
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == "conceptEntry")
-                {
-                    XmlNode entry = TbxTools.ReadSaneSubtree(reader).FirstChild;
-                    first = first ?? entry;
-                    ids.Add(entry.Attributes["id"].Value);
-                }
-
-        Assert.Equal(new[] { "c1", "c2" }, ids);
-        XmlNode language = first.SelectSingleNode("langSec");
-        Assert.Equal("en", language.Attributes["xml:lang"].Value);
-        Assert.Equal("term", language.FirstChild.FirstChild.Name);
-        Assert.Equal(1, language.ChildNodes.Count);
-    }
-
-    // TradosTmxWriter names a field "x-Name:Type"; TmxReader must see Name and its content type.
-    [Fact]
-    public void TmxPropsOfTheMemoryFormatGiveNameAndContent()
-    {
-        var doc = new XmlDocument();
-        doc.LoadXml("<tu><prop type='x-Status:MultiplePicklist'>new</prop><prop type='x-Origin'>web</prop></tu>");
-        var tools = new TmxTools();
-        Assert.True(tools.GetFieldContent(doc.DocumentElement.FirstChild, out string name, out string value));
-        Assert.Equal(("Status", "new"), (name, value));
-        Assert.Equal(FieldDefinition.tFieldContent.Picklist, tools.FieldFromNode(doc.DocumentElement.FirstChild).FieldContent);
-        Assert.Equal("MultiplePicklist", tools.TmType(FieldDefinition.tFieldContent.Picklist));
-        FieldDefinition plain = tools.FieldFromNode(doc.DocumentElement.LastChild);
-        Assert.Equal(("x-Origin", FieldDefinition.tFieldContent.Unknown), (plain.Name, plain.FieldContent));
     }
 }

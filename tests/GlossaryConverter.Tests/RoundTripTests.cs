@@ -76,9 +76,10 @@ public class RoundTripTests
     [InlineData("TbxFilter", "tbx", "Subject=law en-GB:house de-DE:Haus[Note=n]",
         "<martif type='TBX'><text><body><termEntry><descrip type='Subject'>law</descrip><langSet xml:lang='en-GB'><tig><term>house</term></tig></langSet>"
         + "<langSet xml:lang='de-DE'><tig><term>Haus</term><termNote type='Note'>n</termNote></tig></langSet></termEntry></body></text></martif>")]
-    [InlineData("TbxV3Filter", "tbx", "subjectField=law;entry number=c1 en-GB:house de-DE:Haus[note=n]",
+    [InlineData("TbxV3Filter", "tbx", "subjectField=law;entry number=c1 en-GB:house de-DE:Haus[note=n] | entry number=c2 en-GB:car de-DE:Auto",
         "<tbx type='TBX-Core' xmlns='urn:iso:std:iso:30042:ed-2'><text><body><conceptEntry id='c1'><descrip type='subjectField'>law</descrip>"
-        + "<langSec xml:lang='en-GB'><termSec><term>house</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Haus</term><note>n</note></termSec></langSec></conceptEntry></body></text></tbx>")]
+        + "<langSec xml:lang='en-GB'><termSec><term>house</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Haus</term><note>n</note></termSec></langSec></conceptEntry>"
+        + "<conceptEntry id='c2'><langSec xml:lang='en-GB'><termSec><term>car</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Auto</term></termSec></langSec></conceptEntry></body></text></tbx>")]
     [InlineData("DocxFilter", "xml", " en:house de:Haus[Notes=[n]]",
         "<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:tbl><w:tr><w:tc><w:p><w:r><w:t>English</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>German</w:t></w:r></w:p></w:tc></w:tr>"
         + "<w:tr><w:tc><w:p><w:r><w:t>house</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>Haus</w:t></w:r></w:p><w:p><w:r><w:t>[n]</w:t></w:r></w:p></w:tc></w:tr></w:tbl></w:body></w:document>")]

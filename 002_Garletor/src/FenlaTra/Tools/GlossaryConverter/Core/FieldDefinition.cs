@@ -165,6 +165,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Core
             PicklistValues = new List<string>(other.PicklistValues);
         }
 
+        public override string ToString() => Name;
+
         private void Changed(string property)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));

@@ -15,6 +15,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         protected string _target;
         protected FieldDefinition _sourceDefinition;
         protected FieldDefinition _targetDefinition;
+        private readonly bool _pairGiven;
 
         protected BilingualWriterBase()
         {
@@ -24,6 +25,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             _source = source;
             _target = target;
+            _pairGiven = true;
             Source = source;
             Target = target;
         }
@@ -33,7 +35,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             base.Initialise(outputPath, fields, attributes);
             _sourceDefinition = _languages.Find(f => f.Name == _source);
             _targetDefinition = _languages.Find(f => f.Name == _target);
-            if (_sourceDefinition != null && _targetDefinition != null)
+            if (_pairGiven && _sourceDefinition != null && _targetDefinition != null)
             {
                 _fields.RemoveAll(f => f.FieldType == FieldDefinition.tFieldType.Language && f != _sourceDefinition && f != _targetDefinition);
                 _languages = new List<FieldDefinition> { _sourceDefinition, _targetDefinition };

@@ -59,5 +59,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             return string.Compare(Name, (o as IFilter)?.Name);
         }
+
+        public override string ToString() => Name;
     }
 }
