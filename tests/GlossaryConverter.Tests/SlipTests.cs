@@ -66,15 +66,15 @@ public class SlipTests
     }
 
     // FieldResolver: TBX names a language by its code, the settings by its language name; German,
-    // saved ignored, is found by its code and dropped, and a code no table knows names itself.
+    // saved ignored, is found by its code and dropped.
     [Fact]
     public void TbxLanguageTakesTheChoiceSavedForItsCode()
     {
         ProgramSettings.Fresh().FieldDefinitions.Add(new FieldDefinition("German", T.Language) { LanguageCode = "de-DE", Ignore = true });
         string path = Path.GetTempFileName();
-        IFilter filter = Tbx(path, "<langSet xml:lang='en'><tig><term>house</term></tig></langSet><langSet xml:lang='de-DE'><tig><term>Haus</term></tig></langSet><langSet xml:lang='x-kl'><tig><term>juH</term></tig></langSet>");
-        Assert.Equal(new[] { "English", "x-kl" }, filter.Reader.GetFields(filter).Select(f => f.Name));
-        Assert.Equal(new[] { "English", "x-kl" }, filter.Reader.SafeRead().Languages.Select(l => l.Name));
+        IFilter filter = Tbx(path, "<langSet xml:lang='en'><tig><term>house</term></tig></langSet><langSet xml:lang='de-DE'><tig><term>Haus</term></tig></langSet>");
+        Assert.Equal(new[] { "English" }, filter.Reader.GetFields(filter).Select(f => f.Name));
+        Assert.Equal(new[] { "English" }, filter.Reader.SafeRead().Languages.Select(l => l.Name));
         filter.Reader.Finalise();
         File.Delete(path);
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Exceptions;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Filters;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Helpers;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Interfaces;
@@ -12,9 +13,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Core
 {
     /// <summary>
     /// First pass of a conversion: opens every input, gathers its fields, attributes and entry
-    /// count, and merges the fields of all inputs. When a field is still undefined, a language
-    /// lacks its code, or AlwaysShowFieldsDialog is set, the field dialog is raised; its choices go
-    /// into the saved definitions, and the readers resolve their fields again against them.
+    /// count, and merges the fields of all inputs. Each reader resolves its fields, through the
+    /// field dialog where needed (FieldResolver); a cancelled dialog cancels the conversion.
     /// </summary>
     public class FieldReader
     {
@@ -50,28 +50,21 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Core
                 StartAnalysis?.Invoke(Path.GetFileName(paths[i]));
                 filters[i].Reader.Initialise(paths[i]);
             }
-            List<FieldDefinition> allFields = ReadFields(filters);
-
-            if (MainWindow.Instance != null && (ApplicationSettings.Instance.AlwaysShowFieldsDialog
-                || allFields.Exists(f => !f.Ignore && (!f.IsDefined || f.IsIncompleteLanguage)) || !allFields.Exists(f => f.IsAvailableLanguage)))
+            List<FieldDefinition> allFields;
+            try
             {
-                var settings = new FieldDialogSettings(filters[0], allFields, allFields);
-                var item = new UiHandlerItem("FieldDialog", settings, true);
-                MainWindow.Instance.ProcessUiItem(item);
-                if (!(item.Result is bool ok && ok) || settings.Definitions == null)
-                {
-                    return false;
-                }
                 allFields = ReadFields(filters);
             }
-            else
+            catch (ConversionCancelledException)
             {
-                var saved = ApplicationSettings.Instance.FieldDefinitions;
-                var newFields = allFields.FindAll(f => f.IsDefined && !saved.Any(s => s.Name == f.Name && s.FieldType == f.FieldType));
-                if (newFields.Count > 0 && MainWindow.Instance != null)
-                {
-                    MainWindow.Instance.ProcessUiItem(new UiHandlerItem("AddFields", newFields.ConvertAll(f => new FieldDefinition(f)), true));
-                }
+                return false;
+            }
+
+            var saved = ApplicationSettings.Instance.FieldDefinitions;
+            var newFields = allFields.FindAll(f => f.IsDefined && !saved.Any(s => s.Name == f.Name && s.FieldType == f.FieldType));
+            if (newFields.Count > 0 && MainWindow.Instance != null)
+            {
+                MainWindow.Instance.ProcessUiItem(new UiHandlerItem("AddFields", newFields.ConvertAll(f => new FieldDefinition(f)), true));
             }
 
             Fields = allFields.FindAll(f => !f.Ignore);

@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Core;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Exceptions;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Helpers;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Interfaces;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Languages;
+using Garletor.FenlaTra.Tools.GlossaryConverter.Workflow;
 
 namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 {
@@ -17,6 +20,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
     /// settings do not know stay undefined unless the file defines them (IgnoreUnknownFields drops
     /// those). A language without code takes the code of the language its name names, and a
     /// language without language name the English name of its code (its own name when unknown).
+    /// When a field is still undefined, a language lacks its code, none is a language, or
+    /// AlwaysShowFieldsDialog is set, the field dialog is raised for the input.
     /// </summary>
     public class FieldResolver
     {
@@ -97,6 +102,35 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     }
                 }
             }
+
+            if (ApplicationSettings.Instance.AlwaysShowFieldsDialog || !fields.Exists(f => f.IsAvailableLanguage)
+                || fields.Exists(f => !f.Ignore && (!f.IsDefined || f.IsIncompleteLanguage)))
+            {
+                fields = AskFields(fields, filter);
+            }
+        }
+
+        /// <summary>
+        /// Raises the field dialog for this input where the main window exists, and gives back the
+        /// definitions it returns. A cancelled dialog stops the conversion.
+        /// </summary>
+        private static List<FieldDefinition> AskFields(List<FieldDefinition> fields, IFilter filter)
+        {
+            if (MainWindow.Instance == null)
+            {
+                return fields;
+            }
+            var settings = new FieldDialogSettings(filter, fields, fields);
+            var item = new UiHandlerItem("FieldDialog", settings, true);
+            MainWindow.Instance.ProcessUiItem(item);
+            if (!(item.Result is bool ok && ok) || settings.Definitions == null)
+            {
+                throw new ConversionCancelledException();
+            }
+            // The field list sorts its rows when it closes; readers that step through their fields
+            // by position keep the input's order, with the fields added in the dialog last.
+            var definitions = settings.Definitions.ToList();
+            return fields.FindAll(definitions.Contains).Concat(definitions.Except(fields)).ToList();
         }
     }
 }
