@@ -17,6 +17,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Core
     public class Merger
     {
         private readonly bool _singleMode;
+        private Dictionary<string, FieldDefinition> _fieldMap;
+        private Dictionary<string, FieldDefinition> _languageByKey;
 
         public Merger(bool singleMode)
         {
@@ -53,13 +55,25 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Core
         /// </summary>
         public void TranslateLanguage(GlossaryEntry entry, Dictionary<string, FieldDefinition> fieldMap)
         {
-            var languages = fieldMap.Values.Where(f => f.FieldType == FieldDefinition.tFieldType.Language).ToList();
+            if (fieldMap != _fieldMap)
+            {
+                // Worked out once for the conversion's field map, not for every entry.
+                _fieldMap = fieldMap;
+                _languageByKey = new Dictionary<string, FieldDefinition>();
+                foreach (FieldDefinition f in fieldMap.Values.Where(f => f.FieldType == FieldDefinition.tFieldType.Language))
+                {
+                    string languageKey = LanguageKey(f.LanguageCode);
+                    if (languageKey != null && !_languageByKey.ContainsKey(languageKey))
+                    {
+                        _languageByKey[languageKey] = f;
+                    }
+                }
+            }
             var merged = new List<GlossaryLanguage>();
             foreach (GlossaryLanguage language in entry.Languages)
             {
                 string key = LanguageKey(language.Code);
-                FieldDefinition definition = key == null ? null : languages.Find(f => LanguageKey(f.LanguageCode) == key);
-                if (definition != null)
+                if (key != null && _languageByKey.TryGetValue(key, out FieldDefinition definition))
                 {
                     language.Name = definition.Name;
                     language.Code = definition.LanguageCode;

@@ -124,10 +124,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         /// </summary>
         private void AddFields(StringBuilder sb, List<GlossaryField> fields, string indent, FieldDefinition.tFieldType level)
         {
-            List<GlossaryField> written = fields.FindAll(f => !string.IsNullOrWhiteSpace(f.Value));
-            foreach (GlossaryField field in written.Where(f => Element(f, level) == "termNote").Concat(written.Where(f => Element(f, level) != "termNote")))
+            // OrderBy is stable: the fields keep their order within each group.
+            foreach (var written in fields.FindAll(f => !string.IsNullOrWhiteSpace(f.Value)).Select(f => (Field: f, Element: Element(f, level))).OrderBy(w => w.Element != "termNote"))
             {
-                string element = Element(field, level);
+                GlossaryField field = written.Field;
+                string element = written.Element;
                 if (field.Fields.Count == 0)
                 {
                     AddElement(sb, indent, element, field);

@@ -35,22 +35,34 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         /// </summary>
         public bool GetFieldContent(XmlNode n, out string name, out string value)
         {
-            name = null;
             value = null;
+            if (!GetName(n, out name, out _))
+            {
+                return false;
+            }
+            value = n.InnerText;
+            return true;
+        }
+
+        /// <summary>
+        /// Name and memory field type (null for a note or a plain prop) of a prop or note; false
+        /// for a prop without a type.
+        /// </summary>
+        private static bool GetName(XmlNode n, out string name, out string tmType)
+        {
+            name = null;
+            tmType = null;
             if (n.Name == "note")
             {
                 name = "note";
+                return true;
             }
-            else
+            XmlNode type = n.Attributes?.GetNamedItem("type");
+            if (type == null || string.IsNullOrWhiteSpace(type.Value))
             {
-                XmlNode type = n.Attributes?.GetNamedItem("type");
-                if (type == null || string.IsNullOrWhiteSpace(type.Value))
-                {
-                    return false;
-                }
-                name = SplitType(type.Value, out string tmType);
+                return false;
             }
-            value = n.InnerText;
+            name = SplitType(type.Value, out tmType);
             return true;
         }
 
@@ -60,15 +72,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         /// </summary>
         public FieldDefinition FieldFromNode(XmlNode n)
         {
-            if (!GetFieldContent(n, out string name, out string value))
+            if (!GetName(n, out string name, out string tmType))
             {
                 return null;
-            }
-
-            string tmType = null;
-            if (n.Name != "note")
-            {
-                SplitType(n.Attributes.GetNamedItem("type").Value, out tmType);
             }
 
             FieldDefinition.tFieldContent content;

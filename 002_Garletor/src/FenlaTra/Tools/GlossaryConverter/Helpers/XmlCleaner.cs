@@ -42,9 +42,19 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
             {
                 return false;
             }
+            using (StreamReader reader = new StreamReader(path, SniffEncoding(path), true))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null && Clean(line) == line)
+                {
+                }
+                if (line == null)
+                {
+                    return false;
+                }
+            }
             // Unique, as inputs merged in one run (e.g. a\terms.tbx, b\terms.tbx) are all open at once.
             string target = IO.GetTmpPath(Path.GetFileNameWithoutExtension(path) + "." + Guid.NewGuid().ToString("N") + ".fixed" + Path.GetExtension(path));
-            bool changed = false;
             using (StreamReader reader = new StreamReader(path, SniffEncoding(path), true))
             {
                 reader.Peek();
@@ -53,17 +63,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
-                        string clean = Clean(line);
-                        changed |= clean != line;
-                        writer.Write(clean);
+                        writer.Write(Clean(line));
                         writer.Write('\n');
                     }
                 }
-            }
-            if (!changed)
-            {
-                File.Delete(target);
-                return false;
             }
             fixedPath = target;
             return true;

@@ -135,7 +135,12 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Languages
             LanguageInfo info = GetInfo(code);
             for (int depth = 0; info != null && !info.IsNeutral && depth < 4; depth++)
             {
-                info = GetInfo(info.ParentLanguageCode) ?? info;
+                LanguageInfo parent = GetInfo(info.ParentLanguageCode);
+                if (parent == null)
+                {
+                    break;
+                }
+                info = parent;
             }
             return info?.LanguageCode;
         }
