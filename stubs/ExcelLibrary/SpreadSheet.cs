@@ -78,7 +78,6 @@ namespace ExcelLibrary.SpreadSheet
 
         public ushort this[ushort column]
         {
-            get { return Widths.TryGetValue(column, out ushort w) ? w : (ushort)(8 * 256); }
             set { Widths[column] = value; }
         }
     }

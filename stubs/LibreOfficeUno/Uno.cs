@@ -92,11 +92,6 @@ namespace unoidl.com.sun.star.container
     {
         bool hasMoreElements();
     }
-
-    public interface XNamed
-    {
-        void setName(string name);
-    }
 }
 
 namespace unoidl.com.sun.star.frame

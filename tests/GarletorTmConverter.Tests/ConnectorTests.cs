@@ -27,9 +27,12 @@ namespace GarletorTmConverter.Tests
 
         public ConnectorTests()
         {
-            var key = Directory.CreateDirectory(Path.Combine(_dir, "registry", "LocalMachine", "software", "wow6432node", "trados", "studio18"));
-            File.WriteAllText(Path.Combine(key.FullName, "values.xml"), "<values>\n<value name=\"InstallLocation\"\ntype=\"string\">"
-                + System.Security.SecurityElement.Escape(Path.Combine(Root, "stubs", "bin", "Studio")) + "</value>\n</values>\n");
+            var register = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "stubs", "register-studio.sh") + "\"") { UseShellExecute = false };
+            register.EnvironmentVariables["MONO_REGISTRY_PATH"] = P("registry");
+            using (var process = Process.Start(register))
+            {
+                process.WaitForExit();
+            }
             Directory.CreateDirectory(Path.Combine(_dir, "GARLETOR OpenExchange", "GlossaryConverter"));
             File.WriteAllText(P("in.tmx"), Tmx);
         }
@@ -63,18 +66,13 @@ namespace GarletorTmConverter.Tests
             Assert.Equal(2024 & 0xFF, Run("FoundStudioVersion"));
         }
 
+        // A separate *debug* argument keeps debug logging on for the mode after it.
         [Fact]
-        public void ToSdltmMakesATmAndKeepsDebugLoggingWithASeparateDebugArgument()
+        public void ToSdltmAndFromSdltmBringTheUnitsAndFieldsBackAsTmx()
         {
             Assert.Equal(0, Run("*debug*", "ToSdltm", P("in.tmx"), P("out.sdltm"), P("out.log"), "en", "de"));
             Assert.True(File.Exists(P("out.sdltm")));
             Assert.Contains("Filtered arguments", File.ReadAllText(P("out.log")));
-        }
-
-        [Fact]
-        public void FromSdltmWritesTheUnitsAndFieldsBackAsTmx()
-        {
-            Assert.Equal(0, Run("ToSdltm", P("in.tmx"), P("out.sdltm"), P("out.log"), "en", "de"));
             Assert.Equal(0, Run("FromSdltm", P("out.sdltm"), P("back.tmx"), P("back.log")));
             var back = XDocument.Load(P("back.tmx"));
             Assert.Equal(new[] { "house", "Haus", "tree", "Baum" }, back.Descendants("seg").Select(s => s.Value));

@@ -17,8 +17,6 @@ using T = Garletor.FenlaTra.Tools.GlossaryConverter.Core.FieldDefinition.tFieldT
 // the pair writer it would build.
 public class RoundTripTests
 {
-    static Type Program(string name) => typeof(FilterBase).Assembly.GetType(typeof(FilterBase).Namespace + "." + name);
-
     static GlossaryEntry Entry(string en, string de, string subject, string note)
     {
         var entry = new GlossaryEntry { Fields = { new GlossaryField("Subject", subject) } };
@@ -44,13 +42,13 @@ public class RoundTripTests
     }
 
     [Theory]
-    [InlineData("TmxFilter", null, "tuid=1;Subject=law EN-GB:house DE-DE:Haus[Note=n] | tuid=2;Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
-    [InlineData("TmxFilter", "TradosTmxWriter", "tuid=1;Subject=law;Note=n EN-GB:house DE-DE:Haus | tuid=2;Subject=tax;Note=m EN-GB:car DE-DE:Auto")]
-    [InlineData("UtxFilter", "UtxWriter", "Subject=law EN-GB:house[pos=] DE-DE:Haus[Note=n] | Subject=tax EN-GB:car[pos=] DE-DE:Auto[Note=m]")]
-    [InlineData("EtsFilter", "EtsWriter", "user-comments=Subject:law, Note:n eng:house ger:Haus | user-comments=Subject:tax, Note:m eng:car ger:Auto")]
-    [InlineData("GCTermbaseFilter", null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
-    [InlineData("XdtFilter", null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
-    public void WrittenGlossaryReadsBack(string filterName, string pairWriter, string expected)
+    [InlineData(typeof(TmxFilter), null, "tuid=1;Subject=law EN-GB:house DE-DE:Haus[Note=n] | tuid=2;Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
+    [InlineData(typeof(TmxFilter), typeof(TradosTmxWriter), "tuid=1;Subject=law;Note=n EN-GB:house DE-DE:Haus | tuid=2;Subject=tax;Note=m EN-GB:car DE-DE:Auto")]
+    [InlineData(typeof(UtxFilter), typeof(UtxWriter), "Subject=law EN-GB:house[pos=] DE-DE:Haus[Note=n] | Subject=tax EN-GB:car[pos=] DE-DE:Auto[Note=m]")]
+    [InlineData(typeof(EtsFilter), typeof(EtsWriter), "user-comments=Subject:law, Note:n eng:house ger:Haus | user-comments=Subject:tax, Note:m eng:car ger:Auto")]
+    [InlineData(typeof(GCTermbaseFilter), null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
+    [InlineData(typeof(XdtFilter), null, "Subject=law EN-GB:house DE-DE:Haus[Note=n] | Subject=tax EN-GB:car DE-DE:Auto[Note=m]")]
+    public void WrittenGlossaryReadsBack(Type filterType, Type pairWriter, string expected)
     {
         var fields = new List<FieldDefinition>
         {
@@ -60,9 +58,9 @@ public class RoundTripTests
             new FieldDefinition("Note", T.TermField),
         };
         fields.ForEach(ProgramSettings.Fresh().FieldDefinitions.Add);
-        var filter = (IFilter)Activator.CreateInstance(Program(filterName));
+        var filter = (IFilter)Activator.CreateInstance(filterType);
         string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary." + filter.WriteType.Extension);
-        IEntryWriter writer = pairWriter == null ? filter.Writer : (IEntryWriter)Activator.CreateInstance(Program(pairWriter), "English", "German");
+        IEntryWriter writer = pairWriter == null ? filter.Writer : (IEntryWriter)Activator.CreateInstance(pairWriter, "English", "German");
         writer.Initialise(path, fields.ConvertAll(f => new FieldDefinition(f)), new Dictionary<string, string>());
         writer.Write(Entry("house", "Haus", "law", "n"));
         writer.Write(Entry("car", "Auto", "tax", "m"));
@@ -73,22 +71,22 @@ public class RoundTripTests
     }
 
     [Theory]
-    [InlineData("TbxFilter", "tbx", "Subject=law en-GB:house de-DE:Haus[Note=n]",
+    [InlineData(typeof(TbxFilter), "tbx", "Subject=law en-GB:house de-DE:Haus[Note=n]",
         "<martif type='TBX'><text><body><termEntry><descrip type='Subject'>law</descrip><langSet xml:lang='en-GB'><tig><term>house</term></tig></langSet>"
         + "<langSet xml:lang='de-DE'><tig><term>Haus</term><termNote type='Note'>n</termNote></tig></langSet></termEntry></body></text></martif>")]
-    [InlineData("TbxV3Filter", "tbx", "subjectField=law;entry number=c1 en-GB:house de-DE:Haus[note=n] | entry number=c2 en-GB:car de-DE:Auto",
+    [InlineData(typeof(TbxV3Filter), "tbx", "subjectField=law;entry number=c1 en-GB:house de-DE:Haus[note=n] | entry number=c2 en-GB:car de-DE:Auto",
         "<tbx type='TBX-Core' xmlns='urn:iso:std:iso:30042:ed-2'><text><body><conceptEntry id='c1'><descrip type='subjectField'>law</descrip>"
         + "<langSec xml:lang='en-GB'><termSec><term>house</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Haus</term><note>n</note></termSec></langSec></conceptEntry>"
         + "<conceptEntry id='c2'><langSec xml:lang='en-GB'><termSec><term>car</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Auto</term></termSec></langSec></conceptEntry></body></text></tbx>")]
-    [InlineData("DocxFilter", "xml", " en:house de:Haus[Notes=[n]]",
+    [InlineData(typeof(DocxFilter), "xml", " en:house de:Haus[Notes=[n]]",
         "<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:tbl><w:tr><w:tc><w:p><w:r><w:t>English</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>German</w:t></w:r></w:p></w:tc></w:tr>"
         + "<w:tr><w:tc><w:p><w:r><w:t>house</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>Haus</w:t></w:r></w:p><w:p><w:r><w:t>[n]</w:t></w:r></w:p></w:tc></w:tr></w:tbl></w:body></w:document>")]
-    public void ReaderReadsAFileMadeForTheTest(string filterName, string extension, string expected, string content)
+    public void ReaderReadsAFileMadeForTheTest(Type filterType, string extension, string expected, string content)
     {
         ProgramSettings.Fresh();
         string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary." + extension);
         File.WriteAllText(path, content);
-        Assert.Equal(expected, Read((IFilter)Activator.CreateInstance(Program(filterName)), path));
+        Assert.Equal(expected, Read((IFilter)Activator.CreateInstance(filterType), path));
         Directory.Delete(folder, true);
     }
 
