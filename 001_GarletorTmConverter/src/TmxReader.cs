@@ -19,6 +19,7 @@ namespace GarletorTmConverter
 
             List<FieldDefinition> result = new List<FieldDefinition>();
             _reader = GetSaneReader(path);
+            using (_reader)
             while (_reader.Read())
             {
                 if (_reader.NodeType == XmlNodeType.Element && _reader.Name == "header")
