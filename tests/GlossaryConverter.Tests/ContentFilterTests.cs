@@ -64,6 +64,9 @@ public class ContentFilterTests
     [InlineData("English.Term = house home = x", "FilterErrBinaryBoolean", 21)]
     [InlineData("Subject = law AND Colour = red", "ErrFilterFields", 18)]
     [InlineData("Subject=", "FilterErrEndsWithOperator", 7)]
+    // The filter box hands its text over with a trailing line break.
+    [InlineData("English.Term = car OR\r\n", "FilterErrEndsWithOperator", 23)]
+    [InlineData("Subject = law AND NOT ", "FilterErrEndsWithOperator", 22)]
     public void ReportsMalformedFilter(string filter, string message, int position)
     {
         var ex = Assert.Throws<VerifyException>(() => Prepare(filter));

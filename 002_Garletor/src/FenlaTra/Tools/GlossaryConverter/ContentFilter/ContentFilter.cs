@@ -151,6 +151,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.ContentFilter
                         break;
                 }
             }
+
+            if (initialState == tState.binaryBoolean || initialState == tState.unaryBoolean)
+            {
+                throw new VerifyException(ResourceLibrary.GetString("FilterErrEndsWithOperator"), _start, 0);
+            }
         }
 
         /// <summary>
