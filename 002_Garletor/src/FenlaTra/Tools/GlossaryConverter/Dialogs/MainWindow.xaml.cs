@@ -394,6 +394,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
         /// <param name="files">List of files</param>
         private void ProcessFilesInBackground(List<string> files)
         {
+            if (this._workerThread != null)
+            {
+                return;
+            }
             this.btnSettings.IsEnabled = false;
             this.btnHelp.IsEnabled = false;
             this.lblExitCancel.Content = ResourceLibrary.GetString("main_cancel");
@@ -791,17 +795,23 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             }
             else
             {
+                if (item.Wait)
+                {
+                    lock (this._runningUiActions)
+                    {
+                        this._runningUiActions.Push(item);
+                    }
+                }
                 this._workerThread.ReportProgress(0, item);
                 // For a waiting item, the worker thread pumps messages until the UI side has
                 // popped the item. This keeps the caller blocked until the dialog or other UI
                 // action has finished and its Result is set.
                 if (item.Wait)
                 {
-                    this._runningUiActions.Push(item);
                     // The loop ends once _workerThread_ProgressChanged has processed the item and
                     // popped the stack. Items pushed here must therefore be popped there, one for
                     // one, or the worker never leaves this loop.
-                    while (this._runningUiActions.Count > 0 && this._runningUiActions.Contains(item))
+                    while (this.IsUiActionPending(item))
                     {
                         System.Windows.Forms.Application.DoEvents();
                     }
@@ -809,18 +819,36 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             }
         }
 
+        private bool IsUiActionPending(UiHandlerItem item)
+        {
+            lock (this._runningUiActions)
+            {
+                return this._runningUiActions.Contains(item);
+            }
+        }
+
         private void _workerThread_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            var item = (UiHandlerItem)e.UserState;
             try
             { 
-                this._uiHandler.ProcessItem((UiHandlerItem)e.UserState);
-                // This pops one item for each item handled, whether or not that item was waiting.
-                // Any exception from the handler or from the pop is swallowed, so a failing item
-                // does not stop the run.
-                this._runningUiActions.Pop();
+                this._uiHandler.ProcessItem(item);
             } 
             catch
             {}
+            finally
+            {
+                // This pops one item for each waiting item handled, even if the handler throws.
+                // Any exception from the handler is swallowed, so a failing item does not stop
+                // the run.
+                if (item.Wait)
+                {
+                    lock (this._runningUiActions)
+                    {
+                        this._runningUiActions.Pop();
+                    }
+                }
+            }
         }
 
         private void _converter_Progress(int value)
