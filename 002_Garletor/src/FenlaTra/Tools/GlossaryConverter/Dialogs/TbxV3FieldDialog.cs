@@ -90,8 +90,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
                     break;
                 case tDialect.Core:
                     imgDialectCore.Visibility = Visibility.Visible;
-                    // The Core dialect never shows value mapping; LstSources_SelectionChanged
-                    // repeats this rule because other handlers make the border visible again.
+                    // The Core dialect never shows value mapping; LstSources_SelectionChanged and
+                    // TbxTypes_SelectionChanged repeat this rule because they set the border again.
                     borderValueMap.Visibility = Visibility.Hidden;
                     break;
             }
@@ -180,7 +180,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             TbxV3MapField field = (sender as ListBox).SelectedItem as TbxV3MapField;
 
             // hide if no valid targets
-            if (field.Picklist.Count == 0)
+            if (_dialect == tDialect.Core || field.Picklist.Count == 0)
             {
                 borderValueMap.Visibility = Visibility.Hidden;
             }
