@@ -72,14 +72,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
 
         /// <summary>
         /// When the list itself takes focus, focus moves to the selected item's container so
-        /// keyboard navigation starts there; a missing selection or container throws here.
+        /// keyboard navigation starts there; a missing selection or container leaves focus on the list.
         /// </summary>
         private void lstUiLanguages_GotFocus(object sender, RoutedEventArgs e)
         {
             if (e.OriginalSource == lstUiLanguages)
             {
                 (lstUiLanguages.ItemContainerGenerator.
-                    ContainerFromIndex(lstUiLanguages.SelectedIndex) as ListBoxItem).Focus();
+                    ContainerFromIndex(lstUiLanguages.SelectedIndex) as ListBoxItem)?.Focus();
             }
         }
 
@@ -91,7 +91,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             if (e.OriginalSource == lstUiThemes)
             {
                 (lstUiThemes.ItemContainerGenerator.
-                    ContainerFromIndex(lstUiThemes.SelectedIndex) as ListBoxItem).Focus();
+                    ContainerFromIndex(lstUiThemes.SelectedIndex) as ListBoxItem)?.Focus();
             }
         }
 
