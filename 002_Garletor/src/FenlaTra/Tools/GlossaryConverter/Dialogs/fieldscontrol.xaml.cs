@@ -401,7 +401,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             foreach (FieldDefinition field in lstFields.SelectedItems)
             {
                 // We don't want a field with multiple field types. 
-                var fields = fieldsSource.Where(f => f.Name == field.Name && f.FieldType == type).ToList();
+                var fields = fieldsSource.Where(f => f.Name == field.Name && f.FieldType == type
+                    && !removedItems.Any(r => ReferenceEquals(r, f))).ToList();
                 if (fields != null && fieldsSource.Any(f => f.Name == field.Name && f.FieldType == FieldDefinition.tFieldType.Unknown))
                     removedItems.AddRange(fields);
 
@@ -419,9 +420,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             foreach (var item in removedItems)
             {
                 var index = 0;
-                // The first row matching name, type and language is removed.
+                // The collected row itself is removed.
                 for (; index < fieldsSource.Count; index++)
-                    if (fieldsSource[index].Name == item.Name && fieldsSource[index].FieldType == item.FieldType && fieldsSource[index].LanguageName == item.LanguageName)
+                    if (ReferenceEquals(fieldsSource[index], item))
                         break;
 
                 fieldsSource.RemoveAt(index);
