@@ -31,7 +31,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			if (dataBlock.Length > 0)
 			{
 				dataBlock.Data = new byte[dataBlock.Length];
-				s.Read(dataBlock.Data, 0, dataBlock.Data.Length);
+				int read = 0, n;
+				while (read < dataBlock.Data.Length && (n = s.Read(dataBlock.Data, read, dataBlock.Data.Length - read)) > 0)
+					read += n;
 			}
 
 			return dataBlock;
@@ -98,7 +100,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 		static int ReadNum(Stream s, int bytes)
 		{
 			var data = new byte[4];
-			if (s.Read(data, 0, bytes) != bytes)
+			int read = 0, n;
+			while (read < bytes && (n = s.Read(data, read, bytes - read)) > 0)
+				read += n;
+			if (read != bytes)
 				return -1;
 
 			int num = 0;
