@@ -176,7 +176,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			else
 			{
 				var c = (char)data[offset + offs];
-				if (c >= 'A' && c >= 'P')
+				if (c >= 'A' && c <= 'P')
 				{
 					datalen = offs + 3;
 				}
