@@ -5,8 +5,8 @@ using Garletor.FenlaTra.Tools.GlossaryConverter.Filters;
 using Xunit;
 using T = Garletor.FenlaTra.Tools.GlossaryConverter.Core.FieldDefinition.tFieldType;
 
-// The readers' GetFields goes through FieldResolver, which reads ApplicationSettings (WPF), so
-// the formats are read here below that step: BglParser is what BglReader reads with.
+// The BGL file is read back by BglParser, what BglReader reads with, then by BglReader itself on
+// ProgramSettings.Fresh().
 public class FormatTests
 {
     [Fact]
@@ -28,6 +28,16 @@ public class FormatTests
         Assert.Equal(("house", "Haus", "home"), (block.Source, block.Target, string.Join("|", block.Alternate)));
         Assert.Null(parser.GetBlock());
         parser.Exit();
+
+        // GetFields scans entries for fields; Read must still start at the first entry.
+        ProgramSettings.Fresh();
+        var filter = new BglFilter();
+        var reader = filter.Reader;
+        reader.Initialise(path);
+        reader.GetFields(filter);
+        GlossaryEntry read = reader.Read();
+        Assert.Equal(("house", "Haus"), (read?.Languages[0].Terms[0].Text, read?.Languages[1].Terms[0].Text));
+        reader.Finalise();
         File.Delete(path);
     }
 }

@@ -78,6 +78,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 				_allFields.Add(
 					new FieldDefinition(_parser.TargetLng,
 						FieldDefinition.tFieldType.Language));
+				_parser.Exit();
+				_parser.Init(_filePath);
 				if (scanFields.Contains("Part of Speech"))
 					_allFields.Add(new FieldDefinition("Part of Speech", FieldDefinition.tFieldType.IndexField) { FieldContent = FieldDefinition.tFieldContent.Text });
 				if (scanFields.Contains("Transcription"))
