@@ -104,7 +104,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			List<byte[]> sources = PrepareSources(entry.Languages.Find(l => l.Code == _source), out totalsize);
 
 			// Entries with no terms in the source language are skipped entirely.
-			if (sources == null)
+			if (sources == null || sources.Count == 0)
 			{
 				// missing source
 				return;
