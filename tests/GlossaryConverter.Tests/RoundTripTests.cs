@@ -78,9 +78,10 @@ public class RoundTripTests
         "<tbx type='TBX-Core' xmlns='urn:iso:std:iso:30042:ed-2'><text><body><conceptEntry id='c1'><descrip type='subjectField'>law</descrip>"
         + "<langSec xml:lang='en-GB'><termSec><term>house</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Haus</term><note>n</note></termSec></langSec></conceptEntry>"
         + "<conceptEntry id='c2'><langSec xml:lang='en-GB'><termSec><term>car</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Auto</term></termSec></langSec></conceptEntry></body></text></tbx>")]
+    // The Word file's second table has a header row only.
     [InlineData(typeof(DocxFilter), "xml", " en:house de:Haus[Notes=[n]]",
         "<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:tbl><w:tr><w:tc><w:p><w:r><w:t>English</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>German</w:t></w:r></w:p></w:tc></w:tr>"
-        + "<w:tr><w:tc><w:p><w:r><w:t>house</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>Haus</w:t></w:r></w:p><w:p><w:r><w:t>[n]</w:t></w:r></w:p></w:tc></w:tr></w:tbl></w:body></w:document>")]
+        + "<w:tr><w:tc><w:p><w:r><w:t>house</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>Haus</w:t></w:r></w:p><w:p><w:r><w:t>[n]</w:t></w:r></w:p></w:tc></w:tr></w:tbl><w:tbl><w:tr/></w:tbl></w:body></w:document>")]
     public void ReaderReadsAFileMadeForTheTest(Type filterType, string extension, string expected, string content)
     {
         ProgramSettings.Fresh();

@@ -133,7 +133,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
             // Row 0 of each table holds the language headers, so the row index moves to the next
             // table once the last row is read; the increment below skips row 0 of the new table.
-            if (_currentRow >= _Rows.Count - 1)
+            while (_Rows != null && _currentRow >= _Rows.Count - 1)
             {
                 NextTable();
             }
