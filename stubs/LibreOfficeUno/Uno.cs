@@ -147,10 +147,19 @@ namespace unoidl.com.sun.star.table
         public const int BOTTOM = 3;
     }
 
+    public enum CellContentType
+    {
+        EMPTY,
+        VALUE,
+        TEXT,
+        FORMULA,
+    }
+
     public interface XCell
     {
         string getFormula();
         void setFormula(string formula);
+        CellContentType getType();
     }
 
     public interface XCellRange

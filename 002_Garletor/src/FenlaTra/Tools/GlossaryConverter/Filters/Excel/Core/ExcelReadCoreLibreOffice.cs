@@ -139,7 +139,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
                 var cell = _worksheet.getCellByPosition(i, _row - 1);
                 string value = null;
                 if (cell != null)
-                    value = cell.getFormula().Trim();                
+                {
+                    value = cell.getFormula();
+                    // For a text cell getFormula puts an apostrophe before text that would read as a
+                    // number or that starts with one; it is taken off so the text comes back as written.
+                    if (cell.getType() == CellContentType.TEXT && value.StartsWith("'", StringComparison.Ordinal))
+                        value = value.Substring(1);
+                    value = value.Trim();
+                }
                 list.Add(value);
             }
             return list;
@@ -163,8 +170,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
         }
         /// <summary>
         /// Returns false without changing state once no sheets remain. _sheet only counts sheets
-        /// whose used area goes past the first row, so a sheet with at most one row does not
-        /// advance it.
+        /// whose used area goes past the first row or whose first row holds a value, so an empty
+        /// sheet does not advance it.
         /// </summary>
         private bool NextSheet()
         {
@@ -180,15 +187,16 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
             cursor.gotoEndOfUsedArea(true);
             var addressable = (XCellRangeAddressable)cursor;
             _cursor = addressable.getRangeAddress();
-            _row = 0;
-            if (_cursor.EndRow > 0)
+            _row = 1;
+            if (_cursor.EndRow > 0 || IsRowEmpty() == false)
                 _sheet++;
+            _row = 0;
 
             return true;
         }
         /// <summary>
         /// Adds one row count and one header (the first non-empty row) per worksheet that yields
-        /// rows; the counts are indexed by _sheet, so both lists must stay aligned with it.
+        /// rows; each row is counted on the entry of the worksheet it was read from.
         /// </summary>
         private void AnalyseSheets()
         {
@@ -204,7 +212,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
                     oldSheet = _currentWorksheet;
                     _sheetHeaders.Add(PeekRow());
                 }
-                _sheetRowCounts[_sheet]++;
+                _sheetRowCounts[_sheetRowCounts.Count - 1]++;
             }
             w.Stop();
         }
