@@ -146,8 +146,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
             while (c != '\0')
             {
                 // A doubled quote inside a quoted cell stands for one literal quote. A quote
-                // straight after the opening quote turns the cell back into unquoted text that
-                // starts with a quote character.
+                // straight after the opening quote closes an empty cell when the delimiter, a line
+                // end or the end of the file follows; before other text it turns the cell back
+                // into unquoted text that starts with a quote character.
                 if (_inQuote && c == '"')
                 {
                     if (_peek() == '"')
@@ -161,7 +162,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
                                 continue;
                         }
                     }
-                    else if (sb.Length == 0)
+                    else if (sb.Length == 0 && _delimiterChar.Contains(_peek()) == false && _peek() != '\r' && _peek() != '\0')
                     {
                         _inQuote = false;
                         _delimiter = _delimiterChar;
@@ -178,7 +179,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
                 c = _read();
             }
             if (_inQuote)
+            {
+                _inQuote = false;
                 c = _read(); // skip closing quote
+            }
 
             cell = sb.ToString();
             return c;
