@@ -183,6 +183,14 @@ namespace unoidl.com.sun.star.table
     }
 }
 
+namespace unoidl.com.sun.star.text
+{
+    public interface XText
+    {
+        void setString(string text);
+    }
+}
+
 namespace unoidl.com.sun.star.sheet
 {
     public interface XSpreadsheetDocument

@@ -77,9 +77,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 		{
 			column--;
 			row--;
-			// setFormula lets Calc parse the text, so a value starting with "=" is stored as a
-			// formula, not literal text.
-			_worksheet.getCellByPosition( column, row ).setFormula( value );
+			// setString stores the text as is, so a value starting with "=" or looking numeric
+			// stays literal text.
+			( ( unoidl.com.sun.star.text.XText )_worksheet.getCellByPosition( column, row ) ).setString( value );
 		}
 		/// <summary>
 		/// The document is saved before dispose; after dispose the UNO document can no longer be
@@ -222,12 +222,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 
 		protected override void GroupColumn( int first, int last )
 		{
-			// Despite the names, first and last are row indices: the address spans columns 0 to 0
-			// and is grouped as rows.
+			// The address spans columns first to last in row 0 and is grouped as columns.
 			CellRangeAddress range = new CellRangeAddress( ( short )0, first, 0, last, 0 );
 			var outline = ( XSheetOutline )_worksheet;
-			outline.group( range, TableOrientation.ROWS );
-			// Collapses the new group at once, so its rows start hidden.
+			outline.group( range, TableOrientation.COLUMNS );
+			// Collapses the new group at once, so its columns start hidden.
 			outline.hideDetail( range );
 		}
 
