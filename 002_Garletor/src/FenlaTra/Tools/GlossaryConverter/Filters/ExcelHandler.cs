@@ -144,6 +144,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			//Convert the path, just to be safe
 			path = path.ToLower();
 
+			_allSheetRows.Clear();
+			_currentSheet = -1;
+
 			Excel.Workbooks wbs = _excelApp.Workbooks;
 
             //If this is a text file, we need to convert it to Excel first so
@@ -272,8 +275,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			{
 				Excel.Range cell = _worksheet.Cells[1, 1] as Excel.Range;
 				// Cell values come back as object; a non-string value here, such as a number, is
-				// handled through dynamic binding rather than as text.
-				if (String.IsNullOrEmpty(cell.Value))
+				// converted to text before the check.
+				if (String.IsNullOrEmpty(Convert.ToString((object)cell.Value)))
 				{
 					return false;
 				}
@@ -408,9 +411,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
         public virtual void AddCell(int row, int column, string value)
         {
-            // row and column are 1-based Excel cell indexes.
+            // row and column are 1-based Excel cell indexes. The leading apostrophe makes Excel
+            // keep the text as is, so a value starting with "=" or looking numeric stays text.
             dynamic temp = _worksheet.Cells[row, column];
-            temp.Value2 = value;
+            temp.Value2 = string.IsNullOrEmpty(value) ? value : "'" + value;
         }
 
 		public virtual void MakeRowBold(int row)
