@@ -173,7 +173,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                                 continue;
                         }
                     }
-                    else if (builder.Length == 0)
+                    // A quote straight after the opening quote closes an empty cell when the
+                    // delimiter, a line end or the end of the file follows; before other text it
+                    // turns the cell back into unquoted text that starts with a quote character.
+                    else if (builder.Length == 0 && _delimiterChar.Contains(_peek()) == false && _peek() != '\r' && _peek() != '\0')
                     {
                         _inQuote = false;
                         _delimiter = _delimiterChar;
@@ -194,6 +197,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             // follows becomes the return value; any other text there is dropped.
             if (_inQuote)
             {
+                _inQuote = false;
                 c = _read();
             }
 
