@@ -131,6 +131,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 				}
 			}
 
+			for (int i = rowCells.Count; i < _sheetHeaders.Count; i++)
+			{
+				rowCells.Add("");
+			}
+
 			if (_synonymSupport == tExcelSynonymSupport.MultiLine && _syncColumn > -1)
 			{
 				syncTerm = rowCells[_syncColumn];
@@ -391,6 +396,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 						{
 							if (fieldValue == null)
 							{
+								currentLanguage = null;
 								break;
 							}
 
@@ -416,7 +422,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 						// A fresh sub-field target list, so following S columns attach to this
 						// field and not to an earlier one.
 						subFields = new List<List<GlossaryField>>();
-						AddAllFields(entry.Fields, subFields, header.Name, fieldValue);
+						AddAllFields(entry.Fields, subFields, header.Name, fieldValue ?? "");
 						break;
 
 					case FieldDefinition.tFieldType.IndexField:
@@ -425,7 +431,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 							break;
 						}
 						subFields = new List<List<GlossaryField>>();
-						AddAllFields(currentLanguage.Fields, subFields, header.Name, fieldValue);
+						AddAllFields(currentLanguage.Fields, subFields, header.Name, fieldValue ?? "");
 						break;
 
 					case FieldDefinition.tFieldType.TermField:
@@ -437,7 +443,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 						break;
 
 					case FieldDefinition.tFieldType.SubField:
-						AddSubFields(subFields, header.Name, fieldValue);
+						AddSubFields(subFields, header.Name, fieldValue ?? "");
 						break;
 				}
 			}
@@ -812,7 +818,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			FieldDefinition field = new FieldDefinition(header);
 
 			// Parse field headers specified in the tagged format
-			if (header.StartsWith(">>"))
+			if (header.StartsWith(">>") && header.Contains("<<"))
 			{
 				// Tagged headers look like ">>flags<<Name". The character just before "<<" gives
 				// the type, and header[2] set to 'X' marks the field as ignored. ">>T<<Note" gives
