@@ -64,10 +64,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
                 if (cell != null)
                 {
-                    // Quotes a cell only if it has a newline or, for CSV, a comma; tab-delimited
-                    // cells that contain tabs stay unquoted. Embedded quotes are doubled: a"b
+                    // Quotes a cell only if it has a newline, the delimiter or a double quote.
+                    // Embedded quotes are doubled: a"b
                     // becomes "a""b".
-                    if (cell.Contains("\n") || (_delimiter == ',' && cell.Contains(",")))
+                    if (cell.Contains("\n") || cell.IndexOf(_delimiter) >= 0 || cell.Contains("\""))
                     {
                         cell = cell.Replace("\"", "\"\"");
                         cell = "\"" + cell + "\"";
