@@ -102,9 +102,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 				throw;
 			}
 
-			// With a bilingual header, data starts on row 2; otherwise it starts on row 1.
-			if (ApplicationSettings.Instance.ForceBilingual == true && ApplicationSettings.Instance.ForceBilingualHeader == true)
-				_row = 2;
+			// The row counter advances before each commit, so data starts on row 2 after a header
+			// and on row 1 when no header is written.
+			if (ApplicationSettings.Instance.ForceBilingual == true && ApplicationSettings.Instance.ForceBilingualHeader == false)
+				_row = 0;
 			else
 				_row = 1;
 		}
@@ -261,6 +262,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			if (ApplicationSettings.Instance.ForceBilingual == true && ApplicationSettings.Instance.ForceBilingualHeader == false)
 				return;
 
+			// The header is row 1.
+			_row = 1;
 			CommitRow();
 
 			if (_core != null && ApplicationSettings.Instance.PlainExcelMode == false)
