@@ -205,8 +205,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             for (int i = commaTags.Count - 1; i >= 0; i--)
             {
                 // Index of the second-to-last character of the match, the one just before '>'. The
-                // loop walks left from there to the nearest quote, then removes everything from
-                // that quote up to, but not including, this character. Matches are processed last
+                // loop walks left from there to the nearest quote, then removes everything after
+                // that quote up to and including this character. Matches are processed last
                 // to first, so removing text never shifts the start of a match that has not been
                 // handled yet.
                 int xmlIndex = commaTags[i].Index + commaTags[i].Length - 2;
@@ -215,7 +215,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 {
                     j++;
                 }
-                xml = xml.Remove(xmlIndex - j, j);
+                xml = xml.Remove(xmlIndex - j + 1, j);
             }
             return xml;
         }
