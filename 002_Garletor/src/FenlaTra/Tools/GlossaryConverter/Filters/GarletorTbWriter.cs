@@ -693,7 +693,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         /// <returns>List of data fields that exist in the template.</returns>
         private List<FieldDefinition> VerifyFields(List<FieldDefinition> dataFields)
         {
-            string templatePath = ConversionSettings.GetSetting(ConversionSettings.XpathTermbaseTemplate, null);
+            string templatePath = _templateFilePath;
             GarletorTbReader reader = new GarletorTbReader();
             List<FieldDefinition> termbaseFields = reader.GetFieldsFromTemplate(templatePath);
 

@@ -131,7 +131,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         private List<FieldDefinition> VerifyFields(List<FieldDefinition> dataFields)
         {
             // Get the field used in the template
-            string templatePath = ConversionSettings.GetSetting(ConversionSettings.XpathTermbaseTemplate, null);
+            string templatePath = _templateFilePath;
             var reader = new GarletorTbReader();
             var termbaseFields = reader.GetFieldsFromTemplate(templatePath);
             // Matching relies on how FieldDefinition compares equal.
