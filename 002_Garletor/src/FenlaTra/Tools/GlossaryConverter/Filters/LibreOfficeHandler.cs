@@ -88,6 +88,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             _currentSheet = -1;
             _worksheet = null;
+            _worksheets = null;
+            _worksheetsIndex = null;
+            _spreadsheetDocument = null;
+            _allSheetRows.Clear();
             if (_component != null)
             {
                 _component.dispose();
@@ -110,7 +114,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             AddProp(args, "Hidden", true);
 
             // text file with options
-            if (path.EndsWith("txt"))
+            if (path.EndsWith("txt", StringComparison.OrdinalIgnoreCase))
             {
                 // The load filter options are the delimiter code, the quote setting, the character
                 // set and the first line to read. 65535 is used instead of 76 for UTF-16 files.
@@ -201,8 +205,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     if (cell != null)
                     {
                         // getFormula returns the formula text for formula cells and the entered
-                        // value otherwise, trimmed.
-                        resolved = cell.getFormula().Trim();
+                        // value otherwise, trimmed. For a text cell it puts an apostrophe before
+                        // text that would read as a number or that starts with one; it is taken off.
+                        resolved = cell.getFormula();
+                        if (cell.getType() == CellContentType.TEXT && resolved.StartsWith("'", StringComparison.Ordinal))
+                        {
+                            resolved = resolved.Substring(1);
+                        }
+                        resolved = resolved.Trim();
                     }
 
                     row.Add(resolved);
@@ -242,7 +252,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         public override void AddCell(int row, int column, string value)
         {
             XCell cell = ((XCellRange)_worksheet).getCellByPosition(column, row);
-            cell.setFormula(value);
+            // setString stores the text as is, so a value starting with "=" or looking numeric
+            // stays literal text.
+            ((unoidl.com.sun.star.text.XText)cell).setString(value);
         }
         
         public override void MakeRowBold(int row)
