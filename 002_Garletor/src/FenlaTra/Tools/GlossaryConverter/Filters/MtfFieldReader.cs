@@ -47,7 +47,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             _allFields.AddRange(_nodeFieldMap.Values);
 
             // open the reader again
-            _reader = filePath.GetSaneReader();
+            if (System.IO.File.Exists(filePath))
+                _reader = filePath.GetSaneReader();
         }
 
         public void Finalise()
