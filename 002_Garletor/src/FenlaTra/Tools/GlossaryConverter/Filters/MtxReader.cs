@@ -112,15 +112,15 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             return ReadInternal();
         }
         /// <summary>
-        /// Returns null once the "@!" terminator line is reached. In template mode, fields whose
-        /// value is "." are still recorded so that their names are known.
+        /// Returns null once the "@!" terminator line or the end of the stream is reached. In
+        /// template mode, fields whose value is "." are still recorded so that their names are known.
         /// </summary>
         private GlossaryEntry ReadInternal()
         {
             var entry = new GlossaryEntry();
 
             var line = ReadNextNonEmptyLine();
-            if (line == "@!")
+            if (line == null || line == "@!")
             {
                 return null;
             }
@@ -139,6 +139,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 if (line != null)
                 {
                     done = ReadFields(line, entry);
+                }
+                else
+                {
+                    done = true;
                 }
             }
             return entry;
@@ -170,10 +174,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             while (line != null)
             {
                 bool done = AddFields(line, entry.Fields);
-                // Skips characters up to the next "*", "{" or "@". A Peek() result of -1 at end of
-                // stream never equals these, so reaching the end depends on those markers being
-                // present.
-                while (_reader.Peek() != '*' && (char)_reader.Peek() != '{' && (char)_reader.Peek() != '@')
+                // Skips characters up to the next "*", "{" or "@", or up to the end of the
+                // stream.
+                while (_reader.Peek() != -1 && _reader.Peek() != '*' && (char)_reader.Peek() != '{' && (char)_reader.Peek() != '@')
                 {
                     _reader.Read();
                 }
