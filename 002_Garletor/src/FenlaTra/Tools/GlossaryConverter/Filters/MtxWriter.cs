@@ -28,8 +28,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
             var langs = fields.FindAll(f => f.FieldType == FieldDefinition.tFieldType.Language).ToList();
 
-            // A header is only written when more than two languages are present and the user picks
-            // a pair. The result string holds the source and target names separated by a tab.
+            // When more than two languages are present the user picks the pair for the header.
+            // The result string holds the source and target names separated by a tab.
             if (langs.Count > 2)
             {
                 var languages = langs.Select(fielddef => fielddef.Name).ToList();
@@ -48,6 +48,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 // "-" is written when the chosen target is not among the language fields.
                 var tgt = tgtField != null ? tgtField.Name : "-";
                 WriteHeader(src, tgt, Path.GetFileNameWithoutExtension(outputPath));
+            }
+            else if (langs.Count == 2)
+            {
+                WriteHeader(langs[0].Name, langs[1].Name, Path.GetFileNameWithoutExtension(outputPath));
             }
 
         }
