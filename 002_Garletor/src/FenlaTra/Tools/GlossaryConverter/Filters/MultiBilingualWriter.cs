@@ -39,7 +39,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             {
                 // With both sides set to all, every ordered pair is produced, e.g. three languages
                 // give six writers.
-                foreach (FieldDefinition f in _fields.FindAll(f => f.FieldType == FieldDefinition.tFieldType.Language && (f.Name != _target || _target == _all)))
+                foreach (FieldDefinition f in _fields.FindAll(f => f.FieldType == FieldDefinition.tFieldType.Language && _languageMap.ContainsKey(f.Name) && (f.Name != _target || _target == _all)))
                 {
                     InitWritersForSource(f.Name, outputPath, fields, attributes);
                 }
@@ -54,7 +54,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             if (_target == _all)
             {
-                foreach (FieldDefinition f in _fields.FindAll(f => f.FieldType == FieldDefinition.tFieldType.Language && f.Name != source))
+                foreach (FieldDefinition f in _fields.FindAll(f => f.FieldType == FieldDefinition.tFieldType.Language && _languageMap.ContainsKey(f.Name) && f.Name != source))
                 {
                     InitWriter(source, f.Name, outputPath, fields, attributes);
                 }
