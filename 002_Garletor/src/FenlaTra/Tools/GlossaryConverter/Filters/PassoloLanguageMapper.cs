@@ -59,7 +59,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			{"9 8","en-JM"},
 			{"9 9","en-029"},
 			{"9 10","en-BZ"},
-			{"9 11","TT"},
+			{"9 11","en-TT"},
 			{"9 12","en-ZW"},
 			{"9 13","en-PH"},
 			{"37 1","et"},
