@@ -137,11 +137,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         string ReadNextNonEmptyLine()
         {
             string line = null;
-            // Returns null only at end of stream. A trailing run of whitespace-only lines may
-            // still be returned as the last line.
+            // Returns null only at end of stream. A trailing run of whitespace-only lines is
+            // treated as the end of stream.
             while (!_reader.EndOfStream && string.IsNullOrWhiteSpace(line))
                 line = _reader.ReadLine();
-            return line;
+            return string.IsNullOrWhiteSpace(line) ? null : line;
         }
     }
 }
