@@ -101,16 +101,15 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 // some languages are not supported in Passolo
                 if (PassoloLanguageMapper.TradosToPassolo(language.Code) == null)
                 {
-                    // Assigning here adds a new key when the code was never in the header, such as
-                    // an unmapped language or a merged duplicate code, which would make the row
-                    // wider than the header.
-                    _entryFields[language.Code] = "";
+                    // Only codes already in the header are assigned, so the row never gets wider
+                    // than the header.
+                    if (_entryFields.ContainsKey(language.Code)) _entryFields[language.Code] = "";
                 }
-                else
+                else if (_entryFields.ContainsKey(language.Code))
                 {
-                    // Only the first term of each language is written; an entry language with no
-                    // terms makes this index throw.
-                    _entryFields[language.Code] = language.Terms[0].Text;
+                    // Only the first term of each language in the header is written; an entry
+                    // language with no terms writes an empty value.
+                    _entryFields[language.Code] = language.Terms.FirstOrDefault()?.Text ?? "";
                 }
             }
 
