@@ -32,8 +32,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             if (list.Contains(ApplicationSettings.Instance.SynonymColumn))
             {
                 SelectedColumn = ApplicationSettings.Instance.SynonymColumn;
-                // This index is into the full field list, while the dialog branch below indexes
-                // the filtered list, so the two can differ when fields were filtered out.
+                // This index is into the full field list, whose positions are the row cells the
+                // caller (ExcelReader) indexes.
                 SelectedIndex = fields.FindIndex(f => f.Name == ApplicationSettings.Instance.SynonymColumn);
             }
             else
@@ -47,14 +47,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 item.Stuff.Add("SynonymHandling");
                 MainWindow.Instance.ProcessUiItem(item);
                 SelectedColumn = (string)item.Result;
-                SelectedIndex = list.IndexOf(SelectedColumn);
+                SelectedIndex = fields.FindIndex(f => f.Name == SelectedColumn);
     
                 // A cancelled dialog falls back to the first candidate and is not saved to the
                 // settings, so the user is asked again next time.
                 if (SelectedColumn == null)
                 {
                     SelectedColumn = list[0].ToString();
-                    SelectedIndex = 0;
+                    SelectedIndex = fields.FindIndex(f => f.Name == SelectedColumn);
                 }
                 else
                 {
