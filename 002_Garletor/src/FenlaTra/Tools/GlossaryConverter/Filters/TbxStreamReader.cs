@@ -683,21 +683,21 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 List<GlossaryField> targetFields = parentFields;
                 foreach (XmlNode fieldNode in parentFieldNode.ChildNodes)
                 {
-                    // Every child of a group is expected to carry a type attribute.
-                    XmlNode fieldAttribute = fieldNode.Attributes.GetNamedItem("type");
-                    string fieldName = fieldAttribute.InnerText;
-                    // The check uses this call's level for every child, though later children are
-                    // added as subfields.
-                    if (_allFields.Any(f => f.FieldType == type
+                    // Named as in the definition pass and AddField, so a child without a type
+                    // attribute (note) goes by its element name.
+                    string fieldName = TbxTools.ResolveName(fieldNode);
+                    // The first child is checked at this call's level, later children as
+                    // subfields.
+                    FieldDefinition.tFieldType childType = firstField ? type : FieldDefinition.tFieldType.SubField;
+                    if (_allFields.Any(f => f.FieldType == childType
                         && f.Name == fieldName
                         && !f.Ignore))
                     {
                         // its a real field after all, so lets add it and then add any subfields
                         if (firstField)
                         {
-                            // AddField returns null when the name cannot be resolved or is
-                            // rejected; the check above matches the definition to the type
-                            // attribute only.
+                            // The check above is the one AddField makes, so AddField does not
+                            // return null here.
                             targetFields = AddField(
                                 fieldNode,
                                 parentFields,
