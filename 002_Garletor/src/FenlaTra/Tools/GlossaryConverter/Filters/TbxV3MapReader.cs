@@ -108,14 +108,13 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
            List<PickListItem> picklist = new List<PickListItem>();
 
            XmlNode node = root.SelectSingleNode("picklist");
-           // No picklist element gives an empty list, but an element with no pickItem children
-           // gives null.
+           // No picklist element, or an element with no pickItem children, gives an empty list.
            if (node == null)
                return picklist;
 
            XmlNodeList pickItemNodes = node.SelectNodes("pickItem");
            if (pickItemNodes == null || pickItemNodes.Count == 0)
-               return null;
+               return picklist;
 
            foreach (XmlNode pickItemNode in pickItemNodes)
            {
