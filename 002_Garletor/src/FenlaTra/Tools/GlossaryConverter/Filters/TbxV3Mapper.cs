@@ -260,8 +260,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 map.SelectedMap = null;
 
             // Dialect types the map lacks are added as candidates. For a type it has, the pick
-            // list is refreshed from the template and that candidate is selected, so the last
-            // matching template in the loop wins.
+            // list is refreshed from the template; the current selection is kept, or the first
+            // matching candidate is selected when there is none.
             foreach (TbxV3Map mapTemplate in _dialectMap)
             {
                 TbxV3MapField mapped = map.PotentialMaps.Find(m => m.Type == mapTemplate.SelectedMap.Type);
@@ -272,7 +272,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 }
 
                 InitField(mapped, mapTemplate.SelectedMap);
-                map.SelectedMap = mapped;
+                if (map.SelectedMap == null || map.SelectedMap.Type == mapped.Type)
+                    map.SelectedMap = mapped;
             }
             map.PotentialMaps.Sort(new MapFieldComparer());
         }
