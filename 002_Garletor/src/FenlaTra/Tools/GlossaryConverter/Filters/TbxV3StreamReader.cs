@@ -410,9 +410,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
           if (first)
           {
             // The first group child becomes the parent field. Later siblings are added as its
-            // sub-fields. This throws if the first child is not a selected field, because AddField
-            // then returns null.
-            lastParentFields = AddField(xmlNode, parentFields, type).Fields;
+            // sub-fields. If the first child is not a selected field, AddField returns null and the
+            // later siblings are dropped.
+            GlossaryField groupParent = AddField(xmlNode, parentFields, type);
+            lastParentFields = groupParent != null ? groupParent.Fields : new List<GlossaryField>();
             first = false;
           }
           else
