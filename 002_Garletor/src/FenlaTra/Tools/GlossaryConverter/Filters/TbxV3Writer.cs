@@ -124,7 +124,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
 			if (cid != null)
 			{
-				id = " id=\"" + VerifyId(cid.Value) + "\"";
+				id = " id=\"" + ImportFileCreator.EscapeXml(VerifyId(cid.Value)) + "\"";
 				entry.Fields.Remove(cid);
 			}
 			else
@@ -198,7 +198,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			// The +12 in startpos is the length of "<sourceDesc>", so the description paragraph is
 			// inserted straight after the opening tag and everything from the closing tag on is
 			// kept; the closing tag must be on the same line, or Substring fails.
-			return line.Substring(0, startpos) + "<p>" + description + "</p>" + line.Substring(endpos);
+			return line.Substring(0, startpos) + "<p>" + ImportFileCreator.EscapeXml(description) + "</p>" + line.Substring(endpos);
 		}
 
 		/// <summary>
@@ -242,7 +242,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
 				if (field != null)
 				{
-					id = " id=\"" + VerifyId(field.Value) + "\"";
+					id = " id=\"" + ImportFileCreator.EscapeXml(VerifyId(field.Value)) + "\"";
 					term.Fields.Remove(field);
 				}
 			}
