@@ -235,9 +235,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             XmlNode snippetNode = GetSnippetNode(snippetDoc, field);
 
-            // Field names are placed into the XPath literal without escaping, so a name that
-            // contains a quote breaks the query.
-            XmlNode sourceNode = parentNode.SelectSingleNode(".//TextChild[text()='" + levelName + "']");
+            // Field names are quoted as an XPath literal, so a name that contains a quote still
+            // matches.
+            XmlNode sourceNode = parentNode.SelectSingleNode(".//TextChild[text()=" + XPathLiteral(levelName) + "]");
             XmlNode descriptionNode = sourceNode.ParentNode.SelectSingleNode("description");
 
             // Each field is placed before the description node, so fields keep their list order
@@ -250,6 +250,19 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 // inside the parent's level.
                 InjectFieldIntoObject(snippetDoc, subField, field.Name, sourceNode.ParentNode);
             }
+        }
+
+        private static string XPathLiteral(string value)
+        {
+            if (!value.Contains("'"))
+            {
+                return "'" + value + "'";
+            }
+            if (!value.Contains("\""))
+            {
+                return "\"" + value + "\"";
+            }
+            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
         }
 
         private XmlNode GetSnippetNode(XmlDocument snippetDoc, FieldDefinition field)
