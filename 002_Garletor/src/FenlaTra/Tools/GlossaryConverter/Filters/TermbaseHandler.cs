@@ -69,16 +69,21 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 _fenlaTraProxy.CloseTermbase();
             }
 
-            CreateTermbaseInternal(path);
-
-            if (templateExtension == ".xdt")
+            try
             {
-                // Only the cleaned copy is deleted, never the user's original .xdt.
-                if (_fixedXdtPath != null)
+                CreateTermbaseInternal(path);
+            }
+            finally
+            {
+                if (templateExtension == ".xdt")
                 {
-                    File.Delete(_fixedXdtPath);
+                    // Only the cleaned copy is deleted, never the user's original .xdt.
+                    if (_fixedXdtPath != null)
+                    {
+                        File.Delete(_fixedXdtPath);
+                    }
+                    _xdtPath = null;
                 }
-                _xdtPath = null;
             }
         }
 
