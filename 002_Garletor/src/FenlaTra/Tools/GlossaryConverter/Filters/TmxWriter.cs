@@ -102,7 +102,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 tuidField = entry.Fields.Find(f => f.Name == "tuid");
                 if (tuidField != null)
                 {
-                    tuid = tuidField.Value;
+                    tuid = System.Security.SecurityElement.Escape(tuidField.Value);
                 }
             }
 
@@ -229,7 +229,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     {
                         // Picklist values are joined with commas into the prop text, so a value
                         // containing a comma cannot be told apart from two values.
-                        picklist = string.Join(",", def.PicklistValues);
+                        picklist = ImportFileCreator.EscapeXml(string.Join(",", def.PicklistValues));
                     }
 
                     builder.Append("\n    " + CreateProp(def, picklist));
@@ -241,8 +241,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
         protected virtual string CreateProp(FieldDefinition def, string val)
         {
-            // The name is not escaped here; callers pass values already escaped where needed.
-            var data = "<prop type=\"" + def.Name + "\">" + val + "</prop>";
+            // The name is escaped here; callers pass values already escaped where needed.
+            var data = "<prop type=\"" + ImportFileCreator.EscapeXml(def.Name) + "\">" + val + "</prop>";
             return data;
         }
 

@@ -15,7 +15,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         protected override string CreateProp(FieldDefinition def, string val)
         {
             // The prop type packs the field name and its TM type, giving "x-Name:Type".
-            return "<prop type=\"x-" + def.Name + ":" + _tools.TmType(def.FieldContent) + "\">" + val + "</prop>";
+            return "<prop type=\"x-" + ImportFileCreator.EscapeXml(def.Name) + ":" + _tools.TmType(def.FieldContent) + "\">" + val + "</prop>";
         }
 
         protected override string GetHeaderAttributes()
