@@ -79,16 +79,19 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             var entry = new GlossaryEntry();
             bool store = true;
 
-            if (_allFields.Any(f => f.FieldType == FieldDefinition.tFieldType.Language && f.Name == _headers[0] && !f.Ignore))
+            bool srcKept = _allFields.Any(f => f.FieldType == FieldDefinition.tFieldType.Language && f.Name == _headers[0] && !f.Ignore);
+            int tgtIndex = srcKept ? 1 : 0;
+            if (srcKept)
                 entry.Languages.Add(new GlossaryLanguage(_allFields[0].LanguageCode, _headers[0]));
 
             if (_languageCount > 1 && _allFields.Any(f => f.FieldType == FieldDefinition.tFieldType.Language && f.Name == _headers[1] && !f.Ignore))
                 entry.Languages.Add(new GlossaryLanguage(_allFields[1].LanguageCode, _headers[1]));
 
             // "-" or an empty value means the row has no concept and forms its own entry.
-            if (_conceptIdField != -1 && token.Count > _conceptIdField && token[_conceptIdField] != "-" && !string.IsNullOrEmpty(token[_conceptIdField]))
+            int conceptIdField = (_languageCount == 1 && _conceptIdField != -1) ? _conceptIdField - 1 : _conceptIdField;
+            if (conceptIdField != -1 && token.Count > conceptIdField && token[conceptIdField] != "-" && !string.IsNullOrEmpty(token[conceptIdField]))
             {
-                int conceptId = Convert.ToInt32(token[_conceptIdField]);
+                int conceptId = Convert.ToInt32(token[conceptIdField]);
                 _synonymCounts[conceptId]--;
                 store = (_synonymCounts[conceptId] == 0);
 
@@ -102,20 +105,24 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
             // Assumes at least one language passed the checks above; otherwise Languages is empty
             // and indexing fails.
-            SafeAddTerm(entry.Languages[0].Terms, token[0]);
-            if (entry.Languages.Count > 1)
-                SafeAddTerm(entry.Languages[1].Terms, token[1]);
+            if (srcKept)
+                SafeAddTerm(entry.Languages[0].Terms, token[0]);
+            if (entry.Languages.Count > tgtIndex)
+                SafeAddTerm(entry.Languages[tgtIndex].Terms, token[1]);
 
             // Starts after the language columns so _headers and token indices match.
             for (int i = _languageCount; i < token.Count; i++)
             {
-                if (_headers[i].StartsWith("src:") || _headers[i].StartsWith("tgt:") || _headers[i] == "term status")
+                if (_headers[i].StartsWith("src:") || _headers[i].StartsWith("tgt:") || _headers[i].ToLower() == "term status")
                 {
                     // It is a term field.
                     if (_headers[i].StartsWith("src:"))
-                        SafeAddField(entry.Languages[0].Terms.Last().Fields, _headers[i].Substring(4), token[i], FieldDefinition.tFieldType.TermField);
-                    else if(entry.Languages.Count > 1)
-                        SafeAddField(entry.Languages[1].Terms.Last().Fields, _headers[i].Substring(4), token[i], FieldDefinition.tFieldType.TermField);
+                    {
+                        if (srcKept)
+                            SafeAddField(entry.Languages[0].Terms.Last().Fields, _headers[i].Substring(4), token[i], FieldDefinition.tFieldType.TermField);
+                    }
+                    else if(entry.Languages.Count > tgtIndex)
+                        SafeAddField(entry.Languages[tgtIndex].Terms.Last().Fields, _headers[i].ToLower() == "term status" ? _headers[i] : _headers[i].Substring(4), token[i], FieldDefinition.tFieldType.TermField);
                 }
                 else
                 {
