@@ -672,6 +672,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers {
         private void SaveSettings() {
             SaveWindows();
 
+            ConversionSettings.AddBoolSetting(ConversionSettings.XpathHideDialogs, HideDialogs);
             ConversionSettings.AddBoolSetting(ConversionSettings.XpathAlwaysShowFieldsDialog, AlwaysShowFieldsDialog);
             ConversionSettings.AddBoolSetting(ConversionSettings.XpathCheckForUpdates, CheckForUpdates);
             ConversionSettings.AddBoolSetting(ConversionSettings.XpathPlaySound, PlaySound);
