@@ -49,8 +49,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Languages
 					case JsonTokenType.PropertyName:
 						ReadProperty(ref reader, info);
 						break;
-					// Each closing brace maps the current info, so a nested object's end also
-					// reaches MapInfo.
+					// Each closing brace maps the current info. Nested object values are read or
+					// skipped by ReadProperty, so only a language's own end reaches MapInfo.
 					case JsonTokenType.EndObject:
 						MapInfo(info);
 						break;
@@ -115,9 +115,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Languages
 		{
 			string property = reader.GetString();
 
-			// Moves from the property name to its value. Unknown properties return without
-			// skipping their value, so an object or array value is then walked by the caller's
-			// loop.
+			// Moves from the property name to its value. Unknown properties skip their value,
+			// so an object or array value is passed over whole.
 			while (reader.Read())
 			{
 				switch (property)
@@ -147,6 +146,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Languages
 						ReadProducts(ref reader, info);
 						return;
 					default:
+						reader.Skip();
 						return;
 				}
 			}
