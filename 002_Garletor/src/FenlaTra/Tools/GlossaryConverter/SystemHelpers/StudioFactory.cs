@@ -136,7 +136,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.SystemHelpers
             if (timeout <= 0)
                 timeout = -1;   // Infinite
 
-            proc.WaitForExit(timeout);
+            if (!proc.WaitForExit(timeout))
+            {
+                proc.Kill();
+                proc.WaitForExit();
+            }
 
             return proc.ExitCode;
         }
