@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Xml;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Core;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Filters;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Helpers;
@@ -107,5 +111,43 @@ public class SlipTests
         for (int i = 0; i < terms.Length; i++)
             cell.Merge(terms[i], i == 0);
         Assert.Equal(new[] { "car|auto|wagon", "|n", "" }, new[] { cell.Text, cell.Fields[0].Value, cell.Fields[1].Value });
+    }
+
+    // Termbase entries: an xref opener with text after its closing quote is cut back to the quote,
+    // which must stay, or the entry is no XML.
+    [Fact]
+    public void TrailingCommaAfterALinkIsCutAfterItsQuote()
+    {
+        MethodInfo fix = typeof(GarletorTbReader).GetMethod("FixTrailingCommas", BindingFlags.NonPublic | BindingFlags.Instance);
+        string xml = (string)fix.Invoke(new GarletorTbReader(), new object[] { "<d><xref Ulink=\"http://a.b\",>a.b</xref> <xref Ulink=\"www.c.d\" x>c.d</xref></d>" });
+        Assert.Equal("<d><xref Ulink=\"http://a.b\">a.b</xref> <xref Ulink=\"www.c.d\">c.d</xref></d>", xml);
+    }
+
+    // The termbase definition nests subfields under their field by its name, which may hold a quote.
+    [Fact]
+    public void TermbaseDefinitionTakesAFieldNameWithAQuote()
+    {
+        ProgramSettings.Fresh();
+        var note = new FieldDefinition("Author's note", T.EntryField) { SubFields = { new FieldDefinition("Source", T.SubField) } };
+        var doc = new XmlDocument();
+        new TermbaseDefinitionGenerator().CreateTermbaseDefinition(new List<FieldDefinition> { new FieldDefinition("English", T.Language) { LanguageCode = "EN-GB" }, note }, doc);
+        Assert.NotNull(doc.SelectSingleNode("//TextChild[text()=\"Author's note\"]/../Node/TextChild[text()='Source']"));
+    }
+
+    // When the termbase cannot be made from a user's own .xdt, finalising the handler deletes only
+    // generated files, never that template.
+    [Fact]
+    public void FailedTermbaseKeepsTheUsersTemplate()
+    {
+        ProgramSettings.Fresh();
+        string folder = ProgramSettings.TempFolder(), xdt = Path.Combine(folder, "mine.xdt");
+        File.WriteAllText(xdt, "<termbaseDefinition />");
+        var handler = new TermbaseHandler();
+        // No FenlaTra here: a proxy without its server fails as creating the termbase would.
+        typeof(TermbaseHandler).GetField("_fenlaTraProxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(handler, FormatterServices.GetUninitializedObject(typeof(TermbaseProxy)));
+        Assert.ThrowsAny<Exception>(() => handler.CreateTermbase(Path.Combine(folder, "out.sdltb"), xdt));
+        handler.Finalise();
+        Assert.True(File.Exists(xdt));
+        Directory.Delete(folder, true);
     }
 }
