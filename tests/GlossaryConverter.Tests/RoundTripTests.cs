@@ -35,7 +35,7 @@ public class RoundTripTests
         PicklistEditor.InitPicklists(reader.GetFields(input));
         var entries = new List<string>();
         for (GlossaryEntry e; (e = reader.SafeRead()) != null;)
-            entries.Add(string.Join(";", e.Fields.Select(f => f.Name + "=" + f.Value)) + string.Concat(e.Languages.Select(l =>
+            entries.Add(string.Join(";", e.Fields.Select(f => f.Name + "=" + f.Value + string.Concat(f.Fields.Select(s => "{" + s.Name + "=" + s.Value + "}")))) + string.Concat(e.Languages.Select(l =>
                 " " + l.Code + ":" + string.Join(",", l.Terms.Select(t => t.Text + string.Concat(t.Fields.Select(f => "[" + f.Name + "=" + f.Value + "]")))))));
         reader.Finalise();
         return string.Join(" | ", entries);
@@ -78,6 +78,13 @@ public class RoundTripTests
         "<tbx type='TBX-Core' xmlns='urn:iso:std:iso:30042:ed-2'><text><body><conceptEntry id='c1'><descrip type='subjectField'>law</descrip>"
         + "<langSec xml:lang='en-GB'><termSec><term>house</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Haus</term><note>n</note></termSec></langSec></conceptEntry>"
         + "<conceptEntry id='c2'><langSec xml:lang='en-GB'><termSec><term>car</term></termSec></langSec><langSec xml:lang='de-DE'><termSec><term>Auto</term></termSec></langSec></conceptEntry></body></text></tbx>")]
+    // A group's later children (a note too) are the first child's subfields.
+    [InlineData(typeof(TbxFilter), "tbx", "definition=a home{source=dict}{note=n} en-GB:house",
+        "<martif type='TBX'><text><body><termEntry><descripGrp><descrip type='definition'>a home</descrip><admin type='source'>dict</admin><note>n</note></descripGrp>"
+        + "<langSet xml:lang='en-GB'><tig><term>house</term></tig></langSet></termEntry></body></text></martif>")]
+    // UtxWriter's "Term status" column; a one-language file, whose empty tgt column Read drops, with rows merged by Concept ID.
+    [InlineData(typeof(UtxFilter), "utx", " en-GB:house de-DE:Haus[Term status=approved]", "#UTX 1.11; en-GB/de-DE\n#src\ttgt\tTerm status\nhouse\tHaus\tapproved\n")]
+    [InlineData(typeof(UtxFilter), "utx", "Concept ID=1;comment=x en-GB:house,home", "#UTX 1.11; en-GB\n#src\ttgt\tConcept ID\tcomment\nhouse\t\t1\tx\nhome\t\t1\ty\n")]
     // The Word file's second table has a header row only.
     [InlineData(typeof(DocxFilter), "xml", " en:house de:Haus[Notes=[n]]",
         "<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:tbl><w:tr><w:tc><w:p><w:r><w:t>English</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>German</w:t></w:r></w:p></w:tc></w:tr>"
