@@ -137,4 +137,75 @@ public class RoundTripTests
         reader.Close();
         Directory.Delete(folder, true);
     }
+
+    static GlossaryEntry Pair(string en, string de)
+    {
+        var entry = new GlossaryEntry();
+        entry.Languages.Add(new GlossaryLanguage("EN-GB", "English") { Terms = { new GlossaryTerm(en) } });
+        entry.Languages.Add(new GlossaryLanguage("DE-DE", "German") { Terms = { new GlossaryTerm(de) } });
+        return entry;
+    }
+
+    // ExcelWriter with the core ExcelFactory gives .xls, built here without ExcelFactory's log (Reports).
+    class XlsWriter : ExcelWriter
+    {
+        protected override void InitHandler()
+        {
+            _core = new ExcelWriteCoreGcXls { TermColumns = _languageColumns, TotalColumns = _totalColumns };
+            _core.Open(_outputPath);
+            _core.CreateSpreadSheet();
+        }
+    }
+
+    // The header is the first row and data follows it; without a header data starts on the first row.
+    [Theory]
+    [InlineData(false, "English|German", "house|Haus")]
+    [InlineData(true, "house|Haus", "car|Auto")]
+    public void ExcelWriterFillsRowsFromTheTop(bool bilingualWithoutHeader, string row1, string row2)
+    {
+        var settings = ProgramSettings.Fresh();
+        settings.ForceBilingual = bilingualWithoutHeader;
+        settings.ExcelTags = false;
+        string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary.xls");
+        var writer = new XlsWriter();
+        writer.Initialise(path, new List<FieldDefinition> { new FieldDefinition("English", T.Language), new FieldDefinition("German", T.Language) }, new Dictionary<string, string>());
+        writer.Write(Pair("house", "Haus"));
+        writer.Write(Pair("car", "Auto"));
+        writer.Finalise();
+        using (var stream = File.OpenRead(path))
+        {
+            var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(stream).GetSheetAt(0);
+            Assert.Equal(new[] { row1, row2 }, new[] { 0, 1 }.Select(r => string.Join("|", sheet.GetRow(r).Cells.Select(c => c.StringCellValue))));
+        }
+        Directory.Delete(folder, true);
+    }
+
+    // Quoted cells in the program's TXT/CSV: the TXT writer quotes a cell with a tab or a quote, and
+    // both CSV readers read an empty quoted cell as empty and a quoted last cell before CRLF as one cell.
+    [Fact]
+    public void QuotedTextCellsReadBackAsWritten()
+    {
+        ProgramSettings.Fresh().ExcelTags = false;
+        string folder = ProgramSettings.TempFolder(), path = Path.Combine(folder, "glossary.txt");
+        IEntryWriter writer = new DocxFilter().Writer;
+        writer.Initialise(path, new List<FieldDefinition> { new FieldDefinition("English", T.Language), new FieldDefinition("German", T.Language) }, new Dictionary<string, string>());
+        writer.Write(Pair("\"Open\" now", "a\tb"));
+        writer.Finalise();
+        var text = new ExcelReadCoreText();
+        text.Open(path);
+        Assert.Equal(new[] { new[] { "English", "German" }, new[] { "\"Open\" now", "a\tb" } }, new[] { text.GetRow().ToArray(), text.GetRow().ToArray() });
+        text.Close();
+
+        File.WriteAllText(path = Path.Combine(folder, "glossary.csv"), "English,German\r\n\"\",Haus\r\n\"house\",\"Haus\"\r\n");
+        var expected = new[] { new[] { "English", "German" }, new[] { "", "Haus" }, new[] { "house", "Haus" } };
+        text.Open(path);
+        Assert.Equal(expected, new[] { text.GetRow().ToArray(), text.GetRow().ToArray(), text.GetRow().ToArray() });
+        text.Close();
+        var handler = new ExcelReadHandlerTxt();
+        handler.OpenFile(path, true);
+        handler.SetSheet(1, true);
+        Assert.Equal(expected, new[] { handler.ReadRow(1).ToArray(), handler.ReadRow(2).ToArray(), handler.ReadRow(3).ToArray() });
+        handler.CloseFile();
+        Directory.Delete(folder, true);
+    }
 }
