@@ -20,7 +20,7 @@ public class MergerTests
         return entry;
     }
 
-    // Merging files on the English term (J2): DuplicateHandler keeps the entries in SQLite and
+    // Merging files on the English term: DuplicateHandler keeps the entries in SQLite and
     // merges an entry that shares a term into the one stored.
     [Fact]
     public void EntriesSharingAMergeTermBecomeOne()

@@ -46,7 +46,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             {
                 // With Excel history support on, history columns are left out so this list agrees
                 // with the column selection.
-                if (ApplicationSettings.Instance.ExcelHistorySupport && ExcelHistory.IsHistory(fd.Name)) // #52 - Sync Language list consistent with column selection for Excel History Support. Remove columns not related to History format
+                if (ApplicationSettings.Instance.ExcelHistorySupport && ExcelHistory.IsHistory(fd.Name)) // Sync Language list consistent with column selection for Excel History Support. Remove columns not related to History format
                     continue;
 
                 ListViewItem lvi = new ListViewItem();
