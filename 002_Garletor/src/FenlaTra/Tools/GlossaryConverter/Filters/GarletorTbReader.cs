@@ -598,41 +598,41 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         /// </summary>
         void GetLanguages(List<FieldDefinition> fields, XmlNode parentNode)
         {
-            XmlNode attribute1 = parentNode.SelectSingleNode("ElementType/AttributeType[@name='type']");
-            XmlNode attribute2 = parentNode.SelectSingleNode("ElementType/AttributeType[@name='lang']");
-            string[] strArray1 = new string[0];
-            XmlNode attribute3 = attribute1.Attributes["values"];
+            XmlNode typeAttribute = parentNode.SelectSingleNode("ElementType/AttributeType[@name='type']");
+            XmlNode langAttribute = parentNode.SelectSingleNode("ElementType/AttributeType[@name='lang']");
+            string[] names = new string[0];
+            XmlNode valuesAttribute = typeAttribute.Attributes["values"];
             
-            if (attribute3 != null)
+            if (valuesAttribute != null)
             {
-                strArray1 = attribute3.Value.Split('|');
+                names = valuesAttribute.Value.Split('|');
             }
-            string[] strArray2 = new string[0];
+            string[] codes = new string[0];
 
-            attribute3 = attribute2.Attributes["values"];
-            if (attribute3 != null)
+            valuesAttribute = langAttribute.Attributes["values"];
+            if (valuesAttribute != null)
             {
-                strArray2 = attribute3.Value.Split('|');
+                codes = valuesAttribute.Value.Split('|');
             }
 
             // The longer list decides how many languages there are. A missing code defaults to
             // "EN", and a missing name comes from the English name of the code. For example, types
             // "English|German" with lang "EN" give the second language the code EN and the name
             // German.
-            for (int index = 0; index < Math.Max(strArray1.Length, strArray2.Length); ++index)
+            for (int index = 0; index < Math.Max(names.Length, codes.Length); ++index)
             {
                 string code = "EN";
-                if (index < strArray2.Length)
+                if (index < codes.Length)
                 {
-                    code = strArray2[index];
+                    code = codes[index];
                 }
                 
                 string name = code;
-                if (index < strArray1.Length)
+                if (index < names.Length)
                 {
-                    name = strArray1[index];
+                    name = names[index];
                 }
-                else if (index < strArray2.Length)
+                else if (index < codes.Length)
                 {
                     name = LanguageFinder.GetInfo(code).EnglishName;
                 }
