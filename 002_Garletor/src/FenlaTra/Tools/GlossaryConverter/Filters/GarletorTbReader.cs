@@ -168,10 +168,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             // replaced by a single closing tag. Replace acts on every occurrence of that span in
             // the remaining text.
             int index = closeTags[0].Index;
-            int index1 = closeTags[2].Index + closeTags[2].Length;
-            var str1 = substring.Substring(index, index1 - index);
+            int endIndex = closeTags[2].Index + closeTags[2].Length;
+            var closingSpan = substring.Substring(index, endIndex - index);
 
-            substring = substring.Replace(str1, "</xref>");
+            substring = substring.Replace(closingSpan, "</xref>");
             // The doubled opener found by the match is rebuilt as a single opener ahead of the
             // repaired remainder.
             return xml.Substring(0, match.Index) + "<xref Ulink = \"" + substring;
