@@ -28,14 +28,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			this._stream = new FileStream(file, FileMode.Open, FileAccess.Read);
 			var header = new byte[6];
 			this._stream.Read(header, 0, header.Length);
-			int num2 = (header[4] << 8) | header[5];
-			this._stream.Seek(num2, SeekOrigin.Begin);
+			int dataOffset = (header[4] << 8) | header[5];
+			this._stream.Seek(dataOffset, SeekOrigin.Begin);
 
 			this.parseMetaData(new GZipStream(this._stream, CompressionMode.Decompress));
-			this._stream.Seek(num2, SeekOrigin.Begin);
+			this._stream.Seek(dataOffset, SeekOrigin.Begin);
 			this.EntryCount = this.Count(new GZipStream(this._stream, CompressionMode.Decompress));
 
-			this._stream.Seek(num2, SeekOrigin.Begin);
+			this._stream.Seek(dataOffset, SeekOrigin.Begin);
 			this._zipStream = new GZipStream(this._stream, CompressionMode.Decompress);
 		}
 
