@@ -153,8 +153,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			} while ((block.Type != 1) && (block.Type != TM_TYPE_END_OF_FILE));
 
 			int pos = block.Data[0] + 1;
-			int len1 = (block.Data[pos++] << 8) | block.Data[pos++];
-			var scanFields = block.ScanFields(pos, len1, TargetEncoding);
+			int length = (block.Data[pos++] << 8) | block.Data[pos++];
+			var scanFields = block.ScanFields(pos, length, TargetEncoding);
 			if (SourceLng == TargetLng)
 				TargetLng += "_";
 			return scanFields;
@@ -168,24 +168,24 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			var ct = new BglContent();
 			int pos = 0;
 
-			int len1 = block.Data[pos++];
-			ct.Source = BglContent.CleanSource(block.GetString(pos, len1, SourceEncoding));
-			pos += len1;
+			int length = block.Data[pos++];
+			ct.Source = BglContent.CleanSource(block.GetString(pos, length, SourceEncoding));
+			pos += length;
 
-			len1 = (block.Data[pos++] << 8) | block.Data[pos++];
+			length = (block.Data[pos++] << 8) | block.Data[pos++];
 			Dictionary<string, string> fields = null;
-			ct.Target = BglContent.CleanTarget(block.GetTargetAndFields(pos, len1, TargetEncoding, ref fields));
+			ct.Target = BglContent.CleanTarget(block.GetTargetAndFields(pos, length, TargetEncoding, ref fields));
 			if (fields.Count > 0)
 				ct.Fields = fields;
-			pos += len1;
+			pos += length;
 
 			while (pos < block.Length)
 			{
-				len1 = block.Data[pos++];
-				if (len1 == 0)
+				length = block.Data[pos++];
+				if (length == 0)
 					break;
-				string text = BglContent.CleanAlternate(block.GetString(pos, len1, SourceEncoding));
-				pos += len1;
+				string text = BglContent.CleanAlternate(block.GetString(pos, length, SourceEncoding));
+				pos += length;
 				if (!ct.Alternate.Contains(text))
 					ct.Alternate.Add(text);
 			}
@@ -200,32 +200,32 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			var ct = new BglContent();
 			int pos = 0;
 
-			int len1 = GetBinNumber(block.Data, pos, 5);
+			int length = GetBinNumber(block.Data, pos, 5);
 			pos += 5;
-			ct.Source = BglContent.CleanSource(block.GetString(pos, len1, SourceEncoding));
-			pos += len1;
+			ct.Source = BglContent.CleanSource(block.GetString(pos, length, SourceEncoding));
+			pos += length;
 
-			len1 = GetBinNumber(block.Data, pos, 5);
+			length = GetBinNumber(block.Data, pos, 5);
 			pos += 8;
-			pos += len1;
+			pos += length;
 
 			if (pos < block.Length)
 			{
-				len1 = GetBinNumber(block.Data, pos, 4);
+				length = GetBinNumber(block.Data, pos, 4);
 				pos += 4;
 				Dictionary<string, string> fields = null;
-				ct.Target = BglContent.CleanTarget(block.GetTargetAndFields(pos, len1, TargetEncoding, ref fields));
+				ct.Target = BglContent.CleanTarget(block.GetTargetAndFields(pos, length, TargetEncoding, ref fields));
 				if (fields.Count > 0)
 					ct.Fields = fields;
-				pos += len1;
+				pos += length;
 			}
 			while (pos < block.Length)
 			{
-				len1 = block.Data[pos++];
-				if (len1 == 0)
+				length = block.Data[pos++];
+				if (length == 0)
 					break;
-				string text = BglContent.CleanAlternate(block.GetString(pos, len1, SourceEncoding));
-				pos += len1;
+				string text = BglContent.CleanAlternate(block.GetString(pos, length, SourceEncoding));
+				pos += length;
 				if (!ct.Alternate.Contains(text))
 					ct.Alternate.Add(text);
 			}
