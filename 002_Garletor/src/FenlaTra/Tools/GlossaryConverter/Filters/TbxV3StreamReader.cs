@@ -185,9 +185,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             AddField(CreateIdNode(conceptEntry, FieldDefinition.tFieldType.EntryField), entry.Fields, FieldDefinition.tFieldType.EntryField);
           }
 
-          foreach (XmlNode node2 in languageNodes)
+          foreach (XmlNode languageNode in languageNodes)
           {
-            GlossaryLanguage language = GetLanguage(node2);
+            GlossaryLanguage language = GetLanguage(languageNode);
             TbxTools.SafeAddLanguage(entry.Languages, language);
           }
           return entry;
@@ -232,9 +232,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
       XmlNodeList globalNodes = node.SelectNodes(_possibleGlobalFieldNodes);
 
-      foreach (XmlNode node2 in globalNodes)
+      foreach (XmlNode globalNode in globalNodes)
       {
-        FieldDefinition fd = GetDefinition(node2);
+        FieldDefinition fd = GetDefinition(globalNode);
 
         AddDefinitionField(fd);
 
@@ -243,7 +243,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
           // In a group, the first child is the parent field. This walks back from the sub-field to
           // that first sibling.
-          XmlNode parent = node2.PreviousSibling;
+          XmlNode parent = globalNode.PreviousSibling;
           while (parent.PreviousSibling != null)
             parent = parent.PreviousSibling;
 
@@ -291,10 +291,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
     {
       XmlNodeList languageNodes = node.SelectNodes("langSec");
 
-      foreach (XmlNode node2 in languageNodes)
+      foreach (XmlNode languageNode in languageNodes)
       {
         // Throws if a langSec has no xml:lang. The exception ends the scan in Initialise.
-        string lang = node2.Attributes.GetNamedItem("xml:lang").InnerText;
+        string lang = languageNode.Attributes.GetNamedItem("xml:lang").InnerText;
         if (!_nodeLanguageMap.ContainsKey(lang))
           _nodeLanguageMap.Add(lang, new FieldDefinition(lang, FieldDefinition.tFieldType.Language));
       }
