@@ -567,19 +567,19 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             command.ExecuteNonQuery();
             command.Dispose();
 
-            var command1 = new OleDbCommand("UPDATE UniqueIDs SET theID=? WHERE theName='term'", _oleConnector);
-            command1.Transaction = _oleTransaction;
-            command1.Parameters.AddWithValue("theID", _termCounter);
+            var termCommand = new OleDbCommand("UPDATE UniqueIDs SET theID=? WHERE theName='term'", _oleConnector);
+            termCommand.Transaction = _oleTransaction;
+            termCommand.Parameters.AddWithValue("theID", _termCounter);
 
-            command1.ExecuteNonQuery();
-            command1.Dispose();
+            termCommand.ExecuteNonQuery();
+            termCommand.Dispose();
 
-            var command2 = new OleDbCommand("UPDATE UniqueIDs SET theID=? WHERE theName='blob'", _oleConnector);
-            command2.Transaction = _oleTransaction;
-            command2.Parameters.AddWithValue("theID", _mediaCounter);
+            var blobCommand = new OleDbCommand("UPDATE UniqueIDs SET theID=? WHERE theName='blob'", _oleConnector);
+            blobCommand.Transaction = _oleTransaction;
+            blobCommand.Parameters.AddWithValue("theID", _mediaCounter);
 
-            command2.ExecuteNonQuery();
-            command2.Dispose();
+            blobCommand.ExecuteNonQuery();
+            blobCommand.Dispose();
         }
 
         /// <summary>
