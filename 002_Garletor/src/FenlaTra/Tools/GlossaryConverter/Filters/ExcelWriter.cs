@@ -573,7 +573,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			{
 				FieldDefinition subdef = field.SubFields[i];
 				List<GlossaryField> subfields = new List<GlossaryField>();
-				string subfields2 = "";
+				string subfieldValue = "";
                 for (int k = fields.Count - 1; k >= 0; k--)
                 {
                     GlossaryField gf = fields[k];
@@ -581,13 +581,13 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     {
                         foreach (GlossaryField gfsub in gf.Fields.FindAll(f3 => f3.Name == subdef.Name))
                         {
-                            if (subfields2 != "" && !subfields2.EndsWith("|"))
-                                subfields2 += ApplicationSettings.Instance.MultiFieldSeparator;
-                            subfields2 += gfsub.Value;
+                            if (subfieldValue != "" && !subfieldValue.EndsWith("|"))
+                                subfieldValue += ApplicationSettings.Instance.MultiFieldSeparator;
+                            subfieldValue += gfsub.Value;
                         }
                     }
                 }
-				WriteField(row, ++column, subdef.Name, subfields2, subfields, field.SubFields);
+				WriteField(row, ++column, subdef.Name, subfieldValue, subfields, field.SubFields);
 			}
 		}
 
