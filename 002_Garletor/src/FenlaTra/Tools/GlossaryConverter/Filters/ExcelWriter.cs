@@ -579,7 +579,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     GlossaryField gf = fields[k];
                     if (gf.Name == name)
                     {
-                        foreach (GlossaryField gfsub in gf.Fields.FindAll(f3 => f3.Name == subdef.Name))
+                        foreach (GlossaryField gfsub in gf.Fields.FindAll(f => f.Name == subdef.Name))
                         {
                             if (subfieldValue != "" && !subfieldValue.EndsWith("|"))
                                 subfieldValue += ApplicationSettings.Instance.MultiFieldSeparator;
