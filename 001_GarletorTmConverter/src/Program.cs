@@ -90,8 +90,8 @@ namespace GarletorTmConverter
                 if (StudioConnector.FoundStudioVersion < 0)
                     StudioConnector.SetupHandler(2017);
 
-                var argsDump2 = string.Join(", ", args);
-                Log.Info($"{args.Count} Filtered arguments: {argsDump2}");
+                var filteredArgsDump = string.Join(", ", args);
+                Log.Info($"{args.Count} Filtered arguments: {filteredArgsDump}");
 
                 switch (args[0])
                 {
