@@ -81,9 +81,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 if (filter == null)
                     if (IsFilterInstalled(changedFilter))
                     {
-                        IFilter filter2 = CreateFilterFromName(changedFilter);
-                        _allFilters.Add(filter2);
-                        _outputFilters.Add(filter2);
+                        IFilter newFilter = CreateFilterFromName(changedFilter);
+                        _allFilters.Add(newFilter);
+                        _outputFilters.Add(newFilter);
                     }
             }
             else
