@@ -36,9 +36,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
             headers.Find(f => f.Name == LanguageColumn).Ignore = false;
 
             // change term to language
-            var f2 = headers.Find(f => f.Name == TermColumn);
-            f2.Ignore = false;
-            f2.FieldType = FieldDefinition.tFieldType.Language;
+            var termHeader = headers.Find(f => f.Name == TermColumn);
+            termHeader.Ignore = false;
+            termHeader.FieldType = FieldDefinition.tFieldType.Language;
 
             var idx = headers.FindIndex(f => f.Name == LanguageColumn);
 
