@@ -67,18 +67,18 @@ namespace GarletorTmConverter
             if (!Enum.TryParse<FieldValueType>(type, out FieldValueType result))
                 return null;
 
-            var derp = new FieldDefinition(name, result);
+            var definition = new FieldDefinition(name, result);
             if (result == FieldValueType.MultiplePicklist || result == FieldValueType.SinglePicklist)
             {
                 // Picklist values are a comma-separated list; "a, b" gives items "a" and "b".
                 string[] picks = node.InnerText.Split(',');
                 foreach (string pick in picks)
                 {
-                    derp.PicklistItems.Add(pick.Trim());
+                    definition.PicklistItems.Add(pick.Trim());
                 }
             }
 
-            return derp;
+            return definition;
         }
 
         /// <summary>
