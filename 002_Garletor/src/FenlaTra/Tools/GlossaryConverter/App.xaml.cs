@@ -61,9 +61,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter
                 Reports.Log("init app settings");
                 var alwaysShowFieldsDialog = ApplicationSettings.Instance.AlwaysShowFieldsDialog;
             }
-            catch (System.Xml.XmlException ee)
+            catch (System.Xml.XmlException ex)
             {
-                Reports.SettingsException(ee, "ErrSettingsXml");
+                Reports.SettingsException(ex, "ErrSettingsXml");
             }
 
             var files = new List<string>();
@@ -80,10 +80,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter
                 Reports.Log("validate files");
                 files = ValidateFiles(filesToConvert);
             }
-            catch (Exception eee)
+            catch (Exception ex)
             {
-                Reports.Log(eee.ToString());
-                Reports.Exception(eee);
+                Reports.Log(ex.ToString());
+                Reports.Exception(ex);
             }
 
             // Overrides the earlier value: only files that exist select command-line mode. If
