@@ -74,9 +74,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             // The name is taken from the neutral language, so a regional code reports its base
             // language's English name.
-            string brec = LanguageFinder.GetNeutralLanguage(code);
-            var brecinfo = LanguageFinder.GetInfo(brec);
-            return brecinfo.EnglishName;
+            string neutralCode = LanguageFinder.GetNeutralLanguage(code);
+            var neutralInfo = LanguageFinder.GetInfo(neutralCode);
+            return neutralInfo.EnglishName;
         }
 
         public override void Write(GlossaryEntry entry)
