@@ -348,11 +348,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             addFields.WindowStartupLocation = WindowStartupLocation.Manual;
 
             // aligns upper window border with the middle of the button and letf window border with the left button border
-            Point campos = (sender as Button).PointToScreen(new Point(0, 0));
+            Point buttonPosition = (sender as Button).PointToScreen(new Point(0, 0));
             // The popup's top edge sits at the vertical middle of the button and its left edge at
             // the button's left edge, in screen coordinates.
-            addFields.Top = campos.Y + (sender as Button).ActualHeight / 2;
-            addFields.Left = campos.X;
+            addFields.Top = buttonPosition.Y + (sender as Button).ActualHeight / 2;
+            addFields.Left = buttonPosition.X;
 
             // show dialog
             bool madeChanges = false;
