@@ -240,26 +240,26 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Tbx
                 map.Add(lng, lngFrequencyMap[i]);
             }
 
-            var iqd = new UiHandlerItem("SelectItemDialog", lngFrequencyStrings, true);
+            var uiItem = new UiHandlerItem("SelectItemDialog", lngFrequencyStrings, true);
 
-            iqd.Stuff.Add(lngFrequencyStrings[0]);
-            iqd.Stuff.Add("TitleXcsLanguage");
-            iqd.Stuff.Add("LabelXcsDescription");
-            iqd.Stuff.Add("Introduction");
+            uiItem.Stuff.Add(lngFrequencyStrings[0]);
+            uiItem.Stuff.Add("TitleXcsLanguage");
+            uiItem.Stuff.Add("LabelXcsDescription");
+            uiItem.Stuff.Add("Introduction");
 
-            MainWindow.Instance.ProcessUiItem(iqd);
+            MainWindow.Instance.ProcessUiItem(uiItem);
 
             // A null result means the dialog was cancelled, which aborts the whole conversion.
-            if (iqd.Result == null)
+            if (uiItem.Result == null)
             {
                 throw new ConversionCancelledException();
             }
 
-            if (lngFrequencyStrings.IndexOf((string)iqd.Result) != 0)
+            if (lngFrequencyStrings.IndexOf((string)uiItem.Result) != 0)
             {
                 // The chosen language is promoted just above the current first entry, so
                 // re-sorting places it at the front.
-                map[(string)iqd.Result].Freq = map[lngFrequencyStrings[0]].Freq + 1;
+                map[(string)uiItem.Result].Freq = map[lngFrequencyStrings[0]].Freq + 1;
                 lngFrequencyMap.Sort(new FlangSorter());
             }
         }
