@@ -866,13 +866,13 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
                                 saveOut.Filter = ext + " " + ResourceLibrary.GetString("files") + " (*" + ext + ")|*" + ext
                                                 + "|" + ResourceLibrary.GetString("AllFiles") + " (*.*)|*.*";
 
-                                var sui = new UiHandlerItem("SaveFileDialog", saveOut, true);
+                                var uiItem = new UiHandlerItem("SaveFileDialog", saveOut, true);
 
-                                MainWindow.Instance.ProcessUiItem(sui);
+                                MainWindow.Instance.ProcessUiItem(uiItem);
 
                                 // Cancel in the save dialog stops the whole conversion, the same
                                 // as Cancel in the question.
-                                if ((DialogResult)sui.Result == DialogResult.Cancel)
+                                if ((DialogResult)uiItem.Result == DialogResult.Cancel)
                                 {
                                     Coordinator.Cancelled = true;
                                     newPath = null;
@@ -952,13 +952,13 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
                 else
                 {
                     // invoke necessary modal dialogue
-                    var sui = new UiHandlerItem("MergeFieldDialog", fields, true);
+                    var uiItem = new UiHandlerItem("MergeFieldDialog", fields, true);
 
-                    MainWindow.Instance.ProcessUiItem(sui);
+                    MainWindow.Instance.ProcessUiItem(uiItem);
 
-                    if (sui.Result != null)
+                    if (uiItem.Result != null)
                     {
-                        mergeField = (FieldDefinition)sui.Result;
+                        mergeField = (FieldDefinition)uiItem.Result;
                     }
                 }
 
