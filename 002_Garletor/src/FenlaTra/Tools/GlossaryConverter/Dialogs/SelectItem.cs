@@ -58,9 +58,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             this.SelectedIndex = -1;
             foreach (string item in itemNames)
             {
-                ListViewItem itu = new ListViewItem();
-                itu.Content = item;
-                this.lstItems.Items.Add(itu);
+                ListViewItem lvi = new ListViewItem();
+                lvi.Content = item;
+                this.lstItems.Items.Add(lvi);
             }
 
             // restore last window position and size
