@@ -164,11 +164,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
       // get possible output format
       inputFilter = _extensionFilterMap.ContainsKey(ext) ? _extensionFilterMap[ext] : ApplicationSettings.Instance.AllFilters.First(f => f.ReadTypes.Any(t => "." + t.Extension.ToLower() == ext));
       var filterName = inputFilter.Name;
-      var lptMaps = ApplicationSettings.Instance.FormatMaps;
-      if (lptMaps.Any(m => m.Source == filterName))
+      var formatMaps = ApplicationSettings.Instance.FormatMaps;
+      if (formatMaps.Any(m => m.Source == filterName))
       {
         var filters = ApplicationSettings.Instance.OutputFilters;
-        var outName = lptMaps.First(m => m.Source == filterName).Target;
+        var outName = formatMaps.First(m => m.Source == filterName).Target;
         // A format map entry takes priority over the default output filter; a missing target name
         // throws.
         outputFilter = filters.First(f => f.Name == outName);
