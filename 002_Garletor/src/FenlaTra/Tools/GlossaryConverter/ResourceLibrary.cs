@@ -214,7 +214,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter
 
             ExcelReadCoreText reader = new ExcelReadCoreText();
             var rowNum = 0;
-            var ttuNum = 0;
+            var lineNum = 0;
             reader.Open(filePath);
             var row = reader.GetRow();
             // An empty row ends the file.
@@ -226,25 +226,25 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter
                     {
                         Reports.Warning(string.Format(
                             "Error in strings for {0}, near line {1}: duplicate entry {2}",
-                            locale, ttuNum, row[0]));
+                            locale, lineNum, row[0]));
                     }
                     else
                     {
                         resourceMap.Add(row[0], row[1]);
                     }
-                    // ttuNum counts physical lines, not rows, so the reported position follows the
+                    // lineNum counts physical lines, not rows, so the reported position follows the
                     // file. A text with two '\n' adds 3.
                     var newlines = row[1].Split(new[] {'\n'}).Length;
                     row.Clear();
                     row = reader.GetRow();
                     rowNum++;
-                    ttuNum += newlines;
+                    lineNum += newlines;
                 }
                 catch (Exception ex)
                 {
                     Log.Exception(
                         string.Format("Error in strings for {0}, near line {1}: ",
-                            locale, ttuNum), ex);
+                            locale, lineNum), ex);
                     // Any failure on a row stops loading. Entries read before it stay in the map.
                     row = null;
                 }
