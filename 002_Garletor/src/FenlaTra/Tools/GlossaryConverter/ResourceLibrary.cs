@@ -40,9 +40,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter
         /// </summary>
         public static void Localise(FrameworkElement uiElement, string defaultVal)
         {
-            var tu = GetString(uiElement.Uid, defaultVal);
+            var text = GetString(uiElement.Uid, defaultVal);
             
-            if (tu == null)
+            if (text == null)
             {
                 return;
             }
@@ -51,27 +51,27 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter
             // would replace the window's content instead of its title.
             if (uiElement is Window)
             {
-                (uiElement as Window).Title = tu;
+                (uiElement as Window).Title = text;
             }
             else if (uiElement is TreeViewItem)
             {
-                (uiElement as TreeViewItem).Header = tu;
+                (uiElement as TreeViewItem).Header = text;
             }
             else if (uiElement is ContentControl)
             {
-                (uiElement as ContentControl).Content = tu;
+                (uiElement as ContentControl).Content = text;
             }
             else if (uiElement is TextBlock)
             {
-                (uiElement as TextBlock).Text = tu;
+                (uiElement as TextBlock).Text = text;
             }
             else if (uiElement is TextBox)
             {
-                (uiElement as TextBox).Text = tu;
+                (uiElement as TextBox).Text = text;
             }
             else  if (uiElement is AccessText)
             {
-                (uiElement as AccessText).Text = tu;
+                (uiElement as AccessText).Text = text;
             }
             else
             {
