@@ -638,11 +638,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers {
             string currentTheme  = ConversionSettings.GetSetting(ConversionSettings.XpathUiTheme, null);
             if (System.IO.Directory.Exists(themesPath)) {
                 foreach (string di in System.IO.Directory.GetDirectories(themesPath)) {
-                    string were  = System.IO.Path.GetFileName(di);
-                    if (!UiThemes.Contains(were)) {
-                        UiThemes.Add(were);
-                        if (String.Equals(currentTheme, were, StringComparison.OrdinalIgnoreCase)) {
-                            SelectedUiTheme = were;
+                    string themeName  = System.IO.Path.GetFileName(di);
+                    if (!UiThemes.Contains(themeName)) {
+                        UiThemes.Add(themeName);
+                        if (String.Equals(currentTheme, themeName, StringComparison.OrdinalIgnoreCase)) {
+                            SelectedUiTheme = themeName;
                             }
                         }
                     }
