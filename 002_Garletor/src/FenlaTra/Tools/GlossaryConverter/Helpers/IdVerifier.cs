@@ -76,9 +76,9 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
             // e.g. _max 0 and suggestion 5 fills 1..10000.
             if ((suggested > _max && suggested <= maxVal) || _unusedIds.Count == 0) //Add 10000 more.
             {
-                long was = _max + 1L;
+                long blockStart = _max + 1L;
 
-                for (long i = was; i <= maxVal; i++)
+                for (long i = blockStart; i <= maxVal; i++)
                 {
                     if (!_outsideRange.Remove(i))
                     {
