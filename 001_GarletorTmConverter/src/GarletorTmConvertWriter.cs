@@ -9,7 +9,7 @@ namespace GarletorTmConverter
 {
     internal class GarletorTmConvertWriter
     {
-        public void CreateFileBasedTm(string txtPath, string tmPath, string source, string target)
+        public void CreateFileBasedTm(string tmxPath, string tmPath, string source, string target)
         {
             // Neutral cultures are turned into specific ones before the TM is created, e.g. "de"
             // becomes "de-DE".
@@ -28,7 +28,7 @@ namespace GarletorTmConverter
             var tmxReader = new TmxReader();
             // Field definitions from the TMX header are added before import so that matching props
             // have a defined field and type.
-            List<FieldDefinition> props = tmxReader.ReadProps(txtPath);
+            List<FieldDefinition> props = tmxReader.ReadProps(tmxPath);
             {
                 if (props.Count > 0)
                 {
@@ -36,7 +36,7 @@ namespace GarletorTmConverter
                 }
             }
 
-            ImportTmx(txtPath, tm);
+            ImportTmx(tmxPath, tm);
 
             tm.Save();
         }
