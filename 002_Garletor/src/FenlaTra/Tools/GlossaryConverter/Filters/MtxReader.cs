@@ -271,7 +271,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             entry.Languages[0].Terms.Add(new GlossaryTerm(line.Substring(1)));
         }
 
-        public GlossaryEntry Read1()
+        public GlossaryEntry ReadWithFixedTags()
         {
             var entry = new GlossaryEntry();
             if (!ReadLanguages(entry))
