@@ -331,7 +331,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             return _allFields.Where(f => f.FieldType == FieldDefinition.tFieldType.Language).ToList();
         }
-        List<FieldDefinition> GetDefinitionFields1()
+        List<FieldDefinition> GetFixedTagDefinitionFields()
         {
             var definitions = new List<FieldDefinition>();
 
