@@ -176,7 +176,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 bool done = AddFields(line, entry.Fields);
                 // Skips characters up to the next "*", "{" or "@", or up to the end of the
                 // stream.
-                while (_reader.Peek() != -1 && _reader.Peek() != '*' && (char)_reader.Peek() != '{' && (char)_reader.Peek() != '@')
+                while (_reader.Peek() != -1 && _reader.Peek() != '*' && _reader.Peek() != '{' && _reader.Peek() != '@')
                 {
                     _reader.Read();
                 }
@@ -284,7 +284,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 ReadEntryFields(entry);
                 ReadTo(_tagEndList, false);
             }
-            while ((char)_reader.Peek() == '{' && _reader.EndOfStream == false);
+            while (_reader.Peek() == '{' && _reader.EndOfStream == false);
             return entry;
         }
 

@@ -91,7 +91,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
           if (item.Stuff.Count > 3)
             icon = (MessageBoxIcon)item.Stuff[3];
           // ServiceNotification shows the box on the active desktop even with no owner window.
-          item.Result = (DialogResult)System.Windows.Forms.MessageBox.Show(null, text, caption, buttons, icon, MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.ServiceNotification);
+          item.Result = System.Windows.Forms.MessageBox.Show(null, text, caption, buttons, icon, MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.ServiceNotification);
           break;
 
         case "ReloadSettings":

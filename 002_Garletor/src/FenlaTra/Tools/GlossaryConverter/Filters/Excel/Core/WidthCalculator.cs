@@ -38,7 +38,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 			_factor = calibrationWidth / _calibrationValue;
 
 			// Width of one "0" averaged over 15 of them, which serves as the column width unit.
-			double unit = PixWidth("000000000000000") / (double)15;
+			double unit = PixWidth("000000000000000") / 15;
 
 			_widthUnit = unit;
 		}
@@ -50,7 +50,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 			double w = PixWidth(text + "000");
 			if (w > _maxColWidth)
 				w = _maxColWidth;
-			var result = (int)((double)w / _widthUnit);
+			var result = (int)(w / _widthUnit);
 			return result;
 		}
 
@@ -65,7 +65,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 		private double PixWidth(string text)
 		{
 			Size size = TextRenderer.MeasureText(text, _font);
-			return (double)size.Width * _factor;
+			return size.Width * _factor;
 		}
 	}
 }
