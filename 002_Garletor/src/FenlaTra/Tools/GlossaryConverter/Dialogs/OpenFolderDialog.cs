@@ -91,7 +91,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Dialogs
             }
             Guid shellItemId = typeof(NativeMethods.IShellItem).GUID;
             NativeMethods.IShellItem item;
-            return NativeMethods.SHCreateItemFromParsingName(path, IntPtr.Zero, ref shellItemId, out item) == 0 ? item : null;
+            return NativeMethods.SHCreateItemFromParsingName(path, IntPtr.Zero, ref shellItemId, out item) == NativeMethods.S_OK ? item : null;
         }
     }
 }

@@ -283,10 +283,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 				{
 					string group = _fieldMapper.GetGrp(field.Target);
 
-					// In Basic dialect with mode 0, a note that has sub fields is written as a
+					// In Basic dialect in Strict mode, a note that has sub fields is written as a
 					// descrip, because the group wrapper and nested sub fields hang off descrip
 					// and not off note.
-					if ((int)ApplicationSettings.Instance.Tbx3Mode == 0 && field.Target == "note")
+					if (ApplicationSettings.Instance.Tbx3Mode == tTbx3Mode.Strict && field.Target == "note")
 					{
 						// The value is steamrolled only when it does not already resolve as
 						// steamrolled, so running it again does not wrap it twice.
