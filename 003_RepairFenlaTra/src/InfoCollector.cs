@@ -136,13 +136,11 @@ namespace RepairFenlaTra
 
             var product = vInfo.Comments + " (" + exactRelease + ")";
 
-            InstallationInfo installation = new InstallationInfo()
+            return new InstallationInfo()
             {
                 Product = product,
                 Version = vInfo
             };
-            
-            return installation;
         }
 
         /// <summary>

@@ -92,9 +92,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 			}
 
 			// the binary BGL code is simply the index of the .NET code in the language array
-			byte code = (byte)Array.FindIndex(BglConsts.Bgl_language, w => w == bglName);
-
-			return code;
+			return (byte)Array.FindIndex(BglConsts.Bgl_language, w => w == bglName);
 		}
 
 		public override void Write(GlossaryEntry entry)

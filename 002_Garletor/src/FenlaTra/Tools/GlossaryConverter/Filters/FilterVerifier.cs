@@ -41,11 +41,10 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         /// </summary>
         private static List<string> GetAllFilterNames(Type baseType)
         {
-            List<string> names = Assembly.GetExecutingAssembly().GetTypes()
+            return Assembly.GetExecutingAssembly().GetTypes()
                 .Where(baseType.IsAssignableFrom)
                 .Where(t => baseType != t && !t.IsAbstract)
                 .ToList().Select(t => t.Name).ToList();
-            return names;
         }
 
         private static IFilter CreateFilterFromName(string className)

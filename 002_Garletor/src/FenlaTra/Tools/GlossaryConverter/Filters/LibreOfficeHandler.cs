@@ -428,9 +428,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             cellCursor.gotoStartOfUsedArea(false);
             cellCursor.gotoEndOfUsedArea(true);
 
-            var usedArea = ((XCellRangeAddressable)cellCursor).getRangeAddress();
-
-            return usedArea;
+            return ((XCellRangeAddressable)cellCursor).getRangeAddress();
         }
     }
 }

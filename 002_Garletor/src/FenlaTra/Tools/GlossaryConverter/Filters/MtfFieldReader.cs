@@ -147,13 +147,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
         private FieldDefinition GetDefinition(XmlNode fieldNode)
         {
-            FieldDefinition field = new FieldDefinition(GetFieldName(fieldNode))
+            return new FieldDefinition(GetFieldName(fieldNode))
             {
                 FieldContent = FieldDefinition.tFieldContent.Text,
                 FieldType = GetDefinitionType(fieldNode)
             };
-
-            return field;
         }
 
         private string GetFieldName(XmlNode fieldNode)

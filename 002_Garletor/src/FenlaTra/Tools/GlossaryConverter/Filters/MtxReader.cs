@@ -505,9 +505,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 return null;
             }
 
-           String ret = sb.ToString().Trim();            
-
-            return ret;
+            return sb.ToString().Trim();
         }
     }
 }

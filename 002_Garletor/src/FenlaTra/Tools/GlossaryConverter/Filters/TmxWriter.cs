@@ -242,8 +242,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         protected virtual string CreateProp(FieldDefinition def, string val)
         {
             // The name is escaped here; callers pass values already escaped where needed.
-            var data = "<prop type=\"" + ImportFileCreator.EscapeXml(def.Name) + "\">" + val + "</prop>";
-            return data;
+            return "<prop type=\"" + ImportFileCreator.EscapeXml(def.Name) + "\">" + val + "</prop>";
         }
 
         /// <summary>

@@ -38,9 +38,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 			_factor = calibrationWidth / _calibrationValue;
 
 			// Width of one "0" averaged over 15 of them, which serves as the column width unit.
-			double unit = PixWidth("000000000000000") / 15;
-
-			_widthUnit = unit;
+			_widthUnit = PixWidth("000000000000000") / 15;
 		}
 
 		public int MeasureXlsx(string text)
@@ -50,16 +48,14 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 			double w = PixWidth(text + "000");
 			if (w > _maxColWidth)
 				w = _maxColWidth;
-			var result = (int)(w / _widthUnit);
-			return result;
+			return (int)(w / _widthUnit);
 		}
 
 		public int MeasureXls(string text)
 		{
 			// The xls format counts column width in 1/256 of a character, so 10 characters becomes
 			// 2560.
-			var w = MeasureXlsx(text) * 256;
-			return w;
+			return MeasureXlsx(text) * 256;
 		}
 
 		private double PixWidth(string text)
