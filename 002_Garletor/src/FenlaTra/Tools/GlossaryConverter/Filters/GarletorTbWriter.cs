@@ -423,8 +423,6 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         {
             // Trimming happens before matching, so the match indexes refer to the trimmed text.
             fieldContent = fieldContent.Trim();
-            var matchesw = _hyperlinkRegexWrapped.Matches(fieldContent);
-            var matchesEs = _hyperlinkRegexEscaped.Matches(fieldContent);
             MatchCollection matches = _hyperlinkRegex.Matches(fieldContent);
 
             Dictionary<string, string> replacements = new Dictionary<string, string>();

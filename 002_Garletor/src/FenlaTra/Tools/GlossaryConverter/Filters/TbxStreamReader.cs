@@ -68,7 +68,6 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
             // try to fix the file
             _fixedPath = null;
-            XmlCleaner cleaner = new XmlCleaner();
             // When the cleaner writes a repaired copy, both passes read that copy; Finalise
             // deletes it again.
             if (XmlCleaner.Instance.FixFile(filePath, out _fixedPath))

@@ -52,7 +52,6 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
       _fieldMapper.Init(mappingFile);
 
       _fixedPath = null;
-      XmlCleaner cleaner = new XmlCleaner();
       // When the cleaner writes a repaired copy, both passes read that copy, and Finalise deletes
       // it.
       if (XmlCleaner.Instance.FixFile(filePath, out _fixedPath))

@@ -32,7 +32,6 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
             // definition file whose data is in the same-named .xml beside it.
             if (filePath.EndsWith(".xml", StringComparison.CurrentCultureIgnoreCase))
             {
-                new XmlCleaner();
                 // When the cleaner writes a fixed copy, that copy is read instead and deleted
                 // again in Finalise.
                 if (XmlCleaner.Instance.FixFile(filePath, out _fixedPath))
