@@ -24,8 +24,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Helpers
                 string version = assembly.GetName().Version.ToString();
                 // The namespace of the type named App forms the folder name; First throws if no
                 // such type exists, which the catch swallows.
-                string company = assembly.GetTypes().First(t => t.Name == "App").Namespace;
-                string path = root + @"\GARLETOR\" + company + @"\" + version + @"\Settings.xml";
+                string appNamespace = assembly.GetTypes().First(t => t.Name == "App").Namespace;
+                string path = root + @"\GARLETOR\" + appNamespace + @"\" + version + @"\Settings.xml";
                 if (File.Exists(path))
                 {
                     File.Delete(path);
