@@ -158,9 +158,10 @@ public class RoundTripTests
     }
 
     // The header is the first row and data follows it; without a header data starts on the first row.
+    // The second entry has no German term, so its German cell stays empty.
     [Theory]
     [InlineData(false, "English|German", "house|Haus")]
-    [InlineData(true, "house|Haus", "car|Auto")]
+    [InlineData(true, "house|Haus", "car|")]
     public void ExcelWriterFillsRowsFromTheTop(bool bilingualWithoutHeader, string row1, string row2)
     {
         var settings = ProgramSettings.Fresh();
@@ -170,7 +171,9 @@ public class RoundTripTests
         var writer = new XlsWriter();
         writer.Initialise(path, new List<FieldDefinition> { new FieldDefinition("English", T.Language), new FieldDefinition("German", T.Language) }, new Dictionary<string, string>());
         writer.Write(Pair("house", "Haus"));
-        writer.Write(Pair("car", "Auto"));
+        GlossaryEntry car = Pair("car", "Auto");
+        car.Languages.RemoveAt(1);
+        writer.Write(car);
         writer.Finalise();
         using (var stream = File.OpenRead(path))
         {

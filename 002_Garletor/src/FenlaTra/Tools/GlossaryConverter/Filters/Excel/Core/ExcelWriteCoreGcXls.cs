@@ -71,6 +71,11 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters.Excel.Core
 
         public override void AddCell(int row, int column, string cell)
         {
+            if (cell == null)
+            {
+                return;
+            }
+
             row -= 1;
             column -= 1;
             if (_widestColumnSize.ContainsKey(column) && cell.Length > _widestColumnSize[column])
