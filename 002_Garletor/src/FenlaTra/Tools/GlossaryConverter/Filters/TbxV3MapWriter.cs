@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Security;
 using Garletor.FenlaTra.Tools.GlossaryConverter.Core;
 
 namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
@@ -12,11 +11,6 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
   class TbxV3MapWriter
   {
     StreamWriter _writer;
-
-    static string Escape(object value)
-    {
-      return value == null ? "" : SecurityElement.Escape(value.ToString());
-    }
 
     /// <summary>
     /// The file is overwritten if it exists. The id parameters come first, then one field element
@@ -48,7 +42,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
 
       _writer.WriteLine("\t<parameter>");
       _writer.WriteLine("\t\t<key>" + key + "</key>");
-      _writer.WriteLine("\t\t<value>" + Escape(value) + "</value>");
+      _writer.WriteLine("\t\t<value>" + ImportFileCreator.EscapeXml(value) + "</value>");
       _writer.WriteLine("\t</parameter>");
     }
 
@@ -59,8 +53,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
         return;
 
       _writer.WriteLine("\t<field>");
-      _writer.WriteLine("\t\t<source>" + Escape(map.NativeField) + "</source>");
-      _writer.WriteLine("\t\t<target>" + Escape(map.SelectedMap.Target) + "</target>");
+      _writer.WriteLine("\t\t<source>" + ImportFileCreator.EscapeXml(map.NativeField) + "</source>");
+      _writer.WriteLine("\t\t<target>" + ImportFileCreator.EscapeXml(map.SelectedMap.Target) + "</target>");
       _writer.WriteLine("\t\t<type>" + map.SelectedMap.Type + "</type>");
       SavePicklist(map.SelectedMap.Picklist);
       SaveLevels(map.SelectedMap.Levels);
@@ -108,15 +102,15 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
     public void SavePicklistItem(PickListItem item)
     {
       _writer.WriteLine("\t\t\t<pickItem>");
-      _writer.WriteLine("\t\t\t\t<value>" + Escape(item.Value) + "</value>");
-      _writer.WriteLine("\t\t\t\t<mappingFromPicklist>" + Escape(item.MappingFromPicklist) + "</mappingFromPicklist>");
+      _writer.WriteLine("\t\t\t\t<value>" + ImportFileCreator.EscapeXml(item.Value) + "</value>");
+      _writer.WriteLine("\t\t\t\t<mappingFromPicklist>" + ImportFileCreator.EscapeXml(item.MappingFromPicklist) + "</mappingFromPicklist>");
       // The mappingToPicklist element is only written when the item maps to at least one value.
       if (item.MappingToPicklist.Count > 0)
       {
         _writer.WriteLine("\t\t\t\t<mappingToPicklist>");
         foreach (StringWrapper s in item.MappingToPicklist)
         {
-          _writer.WriteLine("\t\t\t\t\t<value>" + Escape(s.S) + "</value>");
+          _writer.WriteLine("\t\t\t\t\t<value>" + ImportFileCreator.EscapeXml(s.S) + "</value>");
         }
         _writer.WriteLine("\t\t\t\t</mappingToPicklist>");
       }

@@ -102,7 +102,7 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                 tuidField = entry.Fields.Find(f => f.Name == "tuid");
                 if (tuidField != null)
                 {
-                    tuid = System.Security.SecurityElement.Escape(tuidField.Value);
+                    tuid = ImportFileCreator.EscapeXml(tuidField.Value);
                 }
             }
 

@@ -103,8 +103,8 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Filters
                     _synonyms[conceptId] = entry;
             }
 
-            // Assumes at least one language passed the checks above; otherwise Languages is empty
-            // and indexing fails.
+            // Only the languages that passed the checks above get their terms: the target is
+            // first when the source was left out.
             if (srcKept)
                 SafeAddTerm(entry.Languages[0].Terms, token[0]);
             if (entry.Languages.Count > tgtIndex)
