@@ -442,17 +442,23 @@ namespace Garletor.FenlaTra.Tools.GlossaryConverter.Workflow
 
                 try
                 {
-                    // The condition carries on only while entries come back. The catch sits
-                    // outside the loop, so the first failing entry ends retrieval and setting
-                    // ignoreFailedEntry there cannot resume it.
+                    // An entry that fails to write is logged and skipped, and retrieval goes on.
+                    // The outer catch is left for a failure of the retrieval itself.
                     while (entry != null || ignoreFailedEntry)
                     {
                         ignoreFailedEntry = false;
 
-                        // objects can be merged into multiple levels
-                        Merger.FlattenEntryFields(entry);
+                        try
+                        {
+                            // objects can be merged into multiple levels
+                            Merger.FlattenEntryFields(entry);
 
-                        outputFilter.Writer.Write(entry);
+                            outputFilter.Writer.Write(entry);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Entry(entry, entryCounter, ex, true, true);
+                        }
                         entry = _duplicateHandler.GetNextEntry();
 
                         if (Reports.DebugMode)
